@@ -28,6 +28,28 @@ namespace ValteTia
         public static int ModalFormCount = 0;
 
         /// <summary>
+        /// User message ids handled by MsgWindow; the values are the G.WM_* ids that the forms post.
+        /// </summary>
+        public enum UserMessage
+        {
+            FormSearchPerform = G.WM_FormSearch,
+            FormPassageSelectLower = G.WM_FormSearchSetLowerRange,
+            FormPassageSelectUpper = G.WM_FormSearchSetUpperRange,
+            FormSearchSetFocus = G.WM_FormSearchSetInputFocus,
+            FormPassageSelect = G.WM_FormPassageShowPassage,
+            FormCommentarySelect = G.WM_FormPassageShowCommentary,
+            FormBookmarks = G.WM_FormBookmark,
+            FormLibraryExit = G.WM_FormLibrary,
+            FormPaintInvalidate = G.WM_PaintTextBox,
+            FormBookSelect = G.WM_FormBook,
+            FormMainOpenHyperlink = G.WM_Hypertext,
+            FormPaintShowEntry = G.WM_FormSelectItem,
+            FormMainLibrary = G.WM_FormLibraryOpen,
+            FormMainOpenLibrary = G.WM_FormLibraryView,
+            FormMainSearch = G.WM_FormSearchShow
+        }
+
+        /// <summary>
         /// Allocate a string builder.
         /// </summary>
         /// <param name="Size">Size allocation.</param>

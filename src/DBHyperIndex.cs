@@ -146,6 +146,40 @@ namespace ValteTia
       return IndexOut;
       }
 
+    /// <summary>Loads the binary index (a count, then the keys, then the packed offsets and
+    /// lengths, then the UTF-16 key text) and the module list of the text file, one a line,
+    /// this module's own first.</summary>
+    public Boolean Open(
+      string ModuleAbr,
+      int IndexNumber)
+      {
+      string Bin;
+      string Text;
+      HyperPaths(
+        ModuleAbr,
+        IndexNumber,
+        out Bin,
+        out Text);
+      if (!(IO.FileExists(Bin) &&
+        IO.LoadFromFile(out ModuleAbrs, Text)))
+        return false;
+      IndexData = IO.ReadFileIntoMemory(Bin, 0);
+      if (IndexData == null)
+        return false;
+      Count = BitConverter.ToInt32(IndexData, 0);
+      IndexDataOffsetInBytes = G.IntSize * (1 + 2 * Count);
+      return true;
+      }
+    /// <summary>The 'Index'th key: module number * 100000 + note number.</summary>
+    public int Key(int Index)
+      {
+      return BitConverter.ToInt32(IndexData, G.IntSize * (1 + Index));
+      }
+    private int OffsetAndLength(int Index)
+      {
+      return BitConverter.ToInt32(IndexData, G.IntSize * (1 + Count + Index));
+      }
+
     public String[] Modules()
       {
       return ModuleAbrs.ToArray();

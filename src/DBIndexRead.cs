@@ -56,6 +56,36 @@ namespace ValteTia {
 
         public TIndexTokenType IndexTokenType { get { return FIndexTokenType; } }
 
+        unsafe private void ProcessIndexHeader(byte[] Index) {
+            fixed (byte* p = Index) {
+                TIndexHeaderRecord* Header = (TIndexHeaderRecord*)p;
+                FIndexTokenType = (TIndexTokenType)Header->IndexTokenType;
+                IndexEntrySizePrimary = Header->IndexEntrySizePrimary;
+                IndexEntrySizeSecondary = Header->IndexEntrySizeSecondary;
+                IndexBlockSize = Common.ToInt32(Header->IndexBlockSize);
+                IndexSize = Common.ToInt32(Header->IndexSize);
+            }
+        }
+
+        /// <summary>
+        /// A block holds one stream after another, each a 32-bit base offset followed by 32 sizes
+        /// of EntrySize bits; the secondary stream starts after the primary one. The entry's
+        /// offset is the base plus the sizes before it.
+        /// </summary>
+        unsafe private int IndexOffset(int Index, int EntrySize, int EntryOffset, out int Size) {
+            int Entry;
+            int Offset = IndexOffset(Index, out Entry);
+            if (EntryOffset != 0) Offset += IndexBit32Size + EntryOffset * IndexEntriesPerBlock / BitsPerByte;
+            fixed (byte* p = &DBIndex[Offset]) {
+                int Base = Common.ToInt32(p);
+                switch (EntrySize) {
+                    case 8: return Base + SumIndex08(Entry, p + IndexBit32Size, out Size);
+                    case 12: return Base + SumIndex12(Entry, p + IndexBit32Size, out Size);
+                    default: return Base + SumIndex16(Entry, p + IndexBit32Size, out Size);
+                }
+            }
+        }
+
         // Offset & Size will point to next entry, if Index is zero 
         public int IndexOffset(int Index, out int IndexOffsetValue) {
             // Entries are 1-based and grouped 32 per block, after one header block. For example,

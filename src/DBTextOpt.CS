@@ -276,6 +276,40 @@ namespace ValteTia
             }
         }
 
+        private unsafe void ConvertDataStructureToCS(byte[] Buffer)
+        {
+            fixed (byte* p = Buffer)
+            {
+                TTextOpt* TextOpt = (TTextOpt*)p;
+                AllocateDataStructures(TextOpt->Count, TextOpt->Keys, TextOpt->CaseTables);
+                for (int i = 0; i < Words.Length; i++)
+                    Words[i] = Common.PascalStringToString(TextOpt->PascalStrings + i * HotTokenSize);
+            }
+        }
+
+        private unsafe void ConvertDataStructureToCSU(byte[] Buffer)
+        {
+            fixed (byte* p = Buffer)
+            {
+                TTextOptU* TextOpt = (TTextOptU*)p;
+                AllocateDataStructures(TextOpt->Count, TextOpt->Keys, TextOpt->CaseTables);
+                for (int i = 0; i < Words.Length; i++)
+                    Words[i] = Common.PascalUnicodeStringToString(TextOpt->PascalUnicodeStrings + i * HotTokenSizeU);
+            }
+        }
+
+        private unsafe void AllocateDataStructures(int Count, int* Keys, byte* CaseTables)
+        {
+            Key = new int[Count];
+            CaseTable = new bool[Count];
+            Words = new string[Count];
+            for (int i = 0; i < Count; i++)
+            {
+                Key[i] = Keys[i];
+                CaseTable[i] = CaseTables[i] != 0;
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (!Disposed)

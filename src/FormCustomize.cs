@@ -575,7 +575,7 @@ namespace ValteTia
             for (int J = 0; DBConfiguration.SetBibleIniIndex(J); J++)
             {
                 TModuleCode ModuleCode = DBConfiguration.ModuleCode;
-                if (ModuleCode == TModuleCode.BIBLE)
+                if (ModuleCode == TModuleCode.mcBible)
                 {
                     if (I-- == 0)
                     {
@@ -785,7 +785,7 @@ namespace ValteTia
             for (int Index = 0; DBConfiguration.SetBibleIniIndex(Index); Index++)
             {
                 TModuleCode ModuleCode = DBConfiguration.ModuleCode;
-                if (ModuleCode == TModuleCode.BIBLE)
+                if (ModuleCode == TModuleCode.mcBible)
                 {
                     DBConfiguration.ModuleTitleGet(Buf);
                     DefaultVersion.Items.Add(Buf.ToString());

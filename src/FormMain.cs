@@ -1125,8 +1125,8 @@ namespace ValteTia
 					break;
 				}
 			}
-			WindowId WindowId              = (WindowId)WndBaseTabSheet.SelectedIndex;
-			switch (WindowId)
+			WindowId SelectedWindowId      = (WindowId)WndBaseTabSheet.SelectedIndex;
+			switch (SelectedWindowId)
 			{
 				case WindowId.Books:if (TabBooks.SelectedIndex == -1)
 									  ToolBar_ButtonClick(ButtonId.ViewLibrary);

@@ -1357,7 +1357,7 @@ namespace ValteTia
 		}
 		private void FormInitializeText(TNoteType NoteType)
 		{
-			TMessageId MsgId = (NoteType == TNoteType.Vsn) ? TMessageId.FormPassageCaption : TMessageId.FormPassageCaptionNotes;
+			TMessageId MsgId = (NoteType == TNoteType.Vsn) ? TMessageId.FormPassage : TMessageId.FormNotes;
 			string[] Text = SysMessages.GetMessage(MsgId);
 
 			// Text must hold at least five entries, in the order caption, version, book, chapter,

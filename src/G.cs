@@ -135,6 +135,17 @@ namespace ValteTia
     public const char CarriageReturn = '\x0D';
     public const string NewLine = "\r\n";
     public const char CommentIndicator = '*';
+    public const string Blank = " ";
+    public const char BlankChar = ' ';
+    public const string Slash = "/";
+    public const int EmptyLength = 0;
+    public const int ZeroInt = 0;
+    // Codes met in cross-reference notes
+    public const char XrefCode = CrossReferenceMarker;
+    public const char StarCode = CommentIndicator;
+    public const char PCode = FCNewLine;
+    public const char QuotationCode = '"';
+    public const char RslashCode = FormatMarker;
     private const int MaximumNumberofVerses = 286;
 
     /// <summary>

@@ -107,6 +107,57 @@ namespace ValteTia {
         LastEntry,
     }
 
+    // Line indexes into the message tables; each order must match the lines of its message in Messages.*
+    public enum TControlMessage {       // _Control
+        conVersion,
+    }
+
+    public enum TQueryStrings {         // _QueryShutdown (variable length: the joined text is [0])
+        qsDefaultQuery=0,
+    }
+
+    public enum TCtxtMsg {              // _PopupContextMenu
+        cntxCopyRef=0,
+    }
+
+    public enum TPopupMsg {             // _PopupCalmeVel
+        popAppCalmeVel,
+        popAppCustomize,
+        popAppHistory,
+        popAppShutDown,
+        popAppStrongs,
+        popAppFootnotes,
+        popAppAlternate,
+        popAppHelp,
+    }
+
+    public enum THintsNonWindowIcon {   // _HintsCalmeVel; line 7 is Forward
+        hntHistory,
+        hntViewVerse,
+        hntSearch,
+        hntViewCommentary,
+        hntViewLibrary,
+        hntBookmark,
+        hntBackHistory,
+    }
+
+    public enum TFormParentMessage {    // _FormCalmeVelParentForm; tab captions in WindowId order
+        paVersions,
+        paCommentaries,
+        paXrefs,
+        paThemes,
+        paSearch,
+        paHypertext,
+        paLexicons,
+        paBooks,
+        paDictionaries,
+    }
+
+    public enum TSHelpContext {         // Passed to FormPassage as its message id
+        heAppPassage=1028,              // = Common.UserMessage.FormPassageSelect
+        heAppCommentaries=1029,         // = Common.UserMessage.FormCommentarySelect
+    }
+
     public enum TScroll {
         LineUp,
         LineDown,

@@ -45,7 +45,7 @@ namespace ValteTia
                                  File.GetCreationTime(Path.Combine(DBConfiguration.HDPath, "ValteTia.Exe")).ToShortTimeString();
 
         public static string ApplicationDirectory()
-                              => Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.ToString());
+                              => Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         /// <summary>
         /// Disposes the object and sets the caller's variable to null, so it cannot be used again

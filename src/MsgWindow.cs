@@ -10,7 +10,7 @@ namespace ValteTia
     /// </summary>
     public class MsgWindow : MessageWindow
     {
-        protected override void WndProc(ref Message Msg)
+        protected override void WndProc(ref Microsoft.WindowsCE.Forms.Message Msg)
         {
             // Only message ids at or above FormSearchPerform are handled here; every lower id,
             // system messages included, goes straight to the base handler.

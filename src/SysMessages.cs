@@ -91,7 +91,7 @@ public static class SysMessages {
   /// only when the next header is reached, so the last real message needs a header after it.
   /// </summary>
   private static void BuildMessages(List<string> MessageFile, string MessagePath) {
-    if (TMessageId.ZEnd != (TMessageId)MessageNames.GetUpperBound(0) || MessageNames[(int)TMessageId.ZEnd] != LastMessage) {
+    if (TMessageId.LastEntry != (TMessageId)MessageNames.GetUpperBound(0) || MessageNames[(int)TMessageId.LastEntry] != LastMessage) {
       Debug.SignalError("Messages File " + MessagePath + " Dimension mismatch between TMessageId and MessageClasses");
     }
     Messages = new string[MessageNames.Length][];
@@ -196,7 +196,7 @@ public static class SysMessages {
   /// are built. The checksum covers the raw lines, comments included.
   /// </summary>
   public static void  Initialize(string DBPath) {
-    if (MessageNames.GetUpperBound(0) != (int)TMessageId.ZEnd) {
+    if (MessageNames.GetUpperBound(0) != (int)TMessageId.LastEntry) {
       Debug.SignalError("Mismatch in Form Names in", DBPath);
     }
     List<string> MessageFile;

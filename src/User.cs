@@ -661,7 +661,7 @@ namespace ValteTia
           }
           BaseTabControl.Enabled = false;
           // Falls back to the first window if the stored index cannot be parsed.
-          BaseTabControl.SelectedIndex = AssignToInt(TUserSettings.BaseWindow, (int)WindowId.Window1);
+          BaseTabControl.SelectedIndex = AssignToInt(TUserSettings.BaseWindow, (int)WindowId.FirstWindowId);
           BaseTabControl.Enabled = true;
        }
 
