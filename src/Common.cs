@@ -839,6 +839,10 @@ namespace ValteTia
             Form.Owner.Text = FormMain.Form_Main.RestoreCaption();
             Form.Visible = false;
             Form.Enabled = false;
+            // The owner takes the keyboard back from the hidden form and is repainted whole, as
+            // when a full-screen form is hidden.
+            Form.Owner.Focus();
+            Form.Owner.Invalidate(true);
             // With no message, the owner is brought back directly. The main form gets a canvas
             // refresh, and any other owner is made visible. With a message, the refresh is left to
             // whatever handles the posted message.

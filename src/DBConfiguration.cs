@@ -197,6 +197,8 @@ namespace ValteTia
             if (Databases != null)
                 for (int i = Databases.GetLowerBound(0); i <= Databases.GetUpperBound(0); i++)
                     Database.Close(ref Databases[i]);
+            // The last database returned is closed with the rest.
+            _DB = null;
         }
 
         /// <summary>

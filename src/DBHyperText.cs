@@ -189,6 +189,8 @@ namespace ValteTia
             // A chapter with no verse is looked up as verse 1 and is then widened to the whole
             // chapter, from verse 1 to the chapter's last verse.
             if (Verse == LastVerseInChapterValue) { LastVerseInChap = true; Verse = 1; }
+            // A book with no chapter stands for its first verse.
+            if (Chapter == -1) { Chapter = 1; Verse = 1; }
 
             int VerseNumber;
 
@@ -243,6 +245,9 @@ namespace ValteTia
             MediaType = TNoteType.ntUndefined;
             Common.Token(HyperLink, 1, _Item);
             TNoteType NoteType = NoteVerbModifierType(_Item, HyperLinkDatabase);
+            // A passage, such as "Gen 1:1", runs from the token after the verb, or after the
+            // modifier or module that follows the verb, to the end.
+            int PassageToken = 2;
 
             if (NoteType == TNoteType.ntUndefined)
             {
@@ -257,13 +262,18 @@ namespace ValteTia
                 else
                 {
                     NoteType = HyperLinkDatabase.NoteType;
+                    PassageToken = 1;
                 }
             }
             ExtractHyperLinkModifier(HyperLink, HyperLinkModifier);
             FindLastTokenInHyperLink(HyperLink, _Item);
             if (NoteType == TNoteType.WE || NoteType == TNoteType.Doc) Common.Assign(HyperLinkModifier, _Item);
             
-            if (!Common.IsNumber(_Item)) return ProcessNonNumericCommand(_Item, NoteType, HyperLinkModifier, ref MediaType, ref HyperLinkDatabase, ref VerseNumber, ref Verses);
+            if (!Common.IsNumber(_Item))
+            {
+                if (Common.TokenSubstring(HyperLink, PassageToken, out int PassageStart) > 0) Common.Assign(_Item, HyperLink.ToString(PassageStart, HyperLink.Length - PassageStart));
+                return ProcessNonNumericCommand(_Item, NoteType, HyperLinkModifier, ref MediaType, ref HyperLinkDatabase, ref VerseNumber, ref Verses);
+            }
 
             MediaType = NoteType;
             return ProcessNumericCommand(_Item, HyperLinkModifier, ref HyperLinkDatabase, ref MediaType, ref VerseNumber, ref Verses);

@@ -99,11 +99,11 @@ namespace ValteTia
         {
             if (!Disposed)
             {
-                if (FDBVersion != null) FDBVersion.Dispose();
+                // The header and book names stay: a form may still hold a closed module and read
+                // its name and versification.
                 DBIndexRead.FreeAndNull(ref TextIndex);
                 if (TextOpt != null) TextOpt.Dispose();
-                FDBVersion = null; TextOpt = null; TextData = null; Words = null;
-                BookKeys = null; BookKeyIds = null; FDBFontsMap = null;
+                TextOpt = null; TextData = null; Words = null;
             }
             Disposed = true;
         }
@@ -369,6 +369,7 @@ namespace ValteTia
                     if (IncludeStrongsNumbersFlg || Hit)
                     {
                         Token -= FDBVersion.StrongsBase;
+                        // The brackets are the delimiters that Paint.ProcessLexicon strips from a tapped span.
                         VerseText.Append(G.FCStrongsNumbers);
                         VerseText.Append('<');
                         if (Token >= Paint.OTStrongsBase) { VerseText.Append(HebrewStrongsPrefix); Token -= Paint.OTStrongsBase; }
@@ -470,29 +471,6 @@ namespace ValteTia
             return SB;
         }
         #endregion Notes
-
-        #region Search
-        public struct TSearchCtl
-        {
-            public int OperandNumber;
-            public int LowWordId;
-            public int HighWordId;
-        }
-
-        public static readonly string AnyWords = "..";
-
-        public bool ExecuteSearch(StringBuilder SearchString, int LowerVerseRange, int UpperVerseRange, ref bool PhraseSearch,
-            out int[] SearchVerses, out TSearchCtl[] SearchCtl, object Reserved, out bool SearchIsAllStrongs,
-            out int SearchCtlHead, out int SearchCtlEnd)
-        {
-            throw new NotImplementedException("Search: issue 4");
-        }
-
-        public int CheckVerseTextForWordOrPhrase(int[] TextVector, int SearchCtlHead, int SearchCtlEnd, bool PhraseSearch)
-        {
-            throw new NotImplementedException("Search: issue 4");
-        }
-        #endregion Search
 
         /// <summary>
         /// Copies a verse list, count first, into Destination, growing it when it is too short.

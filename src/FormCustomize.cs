@@ -238,7 +238,7 @@ namespace ValteTia
             // 
             this.CmdColourDefaults.Location = new System.Drawing.Point(128, 140);
             this.CmdColourDefaults.Name = "CmdColourDefaults";
-            this.CmdColourDefaults.Size = new System.Drawing.Size(105, 20);
+            this.CmdColourDefaults.Size = new System.Drawing.Size(105, 22);
             this.CmdColourDefaults.TabIndex = 3;
             this.CmdColourDefaults.Text = "Defaults*";
             this.CmdColourDefaults.Click += new System.EventHandler(this.CmdColourDefaults_Click);
@@ -247,7 +247,7 @@ namespace ValteTia
             // 
             this.CmdColourBackground.Location = new System.Drawing.Point(7, 140);
             this.CmdColourBackground.Name = "CmdColourBackground";
-            this.CmdColourBackground.Size = new System.Drawing.Size(105, 20);
+            this.CmdColourBackground.Size = new System.Drawing.Size(105, 22);
             this.CmdColourBackground.TabIndex = 2;
             this.CmdColourBackground.Text = "Background*";
             this.CmdColourBackground.Click += new System.EventHandler(this.CmdBackground_Click);
@@ -256,7 +256,7 @@ namespace ValteTia
             // 
             this.CmdColourHighlight.Location = new System.Drawing.Point(128, 110);
             this.CmdColourHighlight.Name = "CmdColourHighlight";
-            this.CmdColourHighlight.Size = new System.Drawing.Size(105, 20);
+            this.CmdColourHighlight.Size = new System.Drawing.Size(105, 22);
             this.CmdColourHighlight.TabIndex = 1;
             this.CmdColourHighlight.Text = "Highlight*";
             this.CmdColourHighlight.Click += new System.EventHandler(this.CmdColourHighlight_Click);
@@ -265,7 +265,7 @@ namespace ValteTia
             // 
             this.CmdColourText.Location = new System.Drawing.Point(7, 110);
             this.CmdColourText.Name = "CmdColourText";
-            this.CmdColourText.Size = new System.Drawing.Size(105, 20);
+            this.CmdColourText.Size = new System.Drawing.Size(105, 22);
             this.CmdColourText.TabIndex = 0;
             this.CmdColourText.Text = "Text*";
             this.CmdColourText.Click += new System.EventHandler(this.CmdColourText_Click);
@@ -340,7 +340,7 @@ namespace ValteTia
             // 
             this.CmdFreeMemory.Location = new System.Drawing.Point(10, 125);
             this.CmdFreeMemory.Name = "CmdFreeMemory";
-            this.CmdFreeMemory.Size = new System.Drawing.Size(217, 20);
+            this.CmdFreeMemory.Size = new System.Drawing.Size(217, 22);
             this.CmdFreeMemory.TabIndex = 8;
             this.CmdFreeMemory.Text = "Free Cached Memory*";
             this.CmdFreeMemory.Click += new System.EventHandler(this.CmdFreeMemory_Click);
@@ -426,7 +426,7 @@ namespace ValteTia
             this.Menu = this.MainMenu;
             this.Name = "FormCustomize";
             this.Text = "FormCustomize";
-            this.Activated += new System.EventHandler(this.FormCustomize_Activated);
+            this.VisibleChanged += new System.EventHandler(this.FormCustomize_Activated);
             this.TabControl.ResumeLayout(false);
             this.TabFonts.ResumeLayout(false);
             this.TabColours.ResumeLayout(false);
@@ -684,9 +684,9 @@ namespace ValteTia
             Canvas.Invalidate();
         }
         /// <summary>
-        /// This runs on every activation and reloads the slider from the saved size, truncating it
-        /// to an integer, e.g. 9.5 becomes 9. An unsaved slider change is therefore reset whenever
-        /// the form regains focus.
+        /// This runs each time the form is shown or hidden (a form shown without a window manager
+        /// is never activated) and reloads the slider from the saved size, truncating it to an
+        /// integer, e.g. 9.5 becomes 9.
         /// </summary>
         private void FormCustomize_Activated(object sender, System.EventArgs e)
         {

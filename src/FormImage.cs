@@ -16,6 +16,7 @@ namespace ValteTia
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.MainMenu MainMenu;
         private System.Windows.Forms.MenuItem CmdExit;
+        private System.Windows.Forms.MenuItem CmdFill;
         private System.Windows.Forms.Panel Canvas;
         private System.Windows.Forms.PictureBox PictureBox;
         /// <summary>
@@ -44,6 +45,7 @@ namespace ValteTia
         {
             this.MainMenu = new System.Windows.Forms.MainMenu();
             this.CmdExit = new System.Windows.Forms.MenuItem();
+            this.CmdFill = new System.Windows.Forms.MenuItem();
             this.Canvas = new System.Windows.Forms.Panel();
             this.PictureBox = new System.Windows.Forms.PictureBox();
             this.Canvas.SuspendLayout();
@@ -52,11 +54,17 @@ namespace ValteTia
             // MainMenu
             // 
             this.MainMenu.MenuItems.Add(this.CmdExit);
+            this.MainMenu.MenuItems.Add(this.CmdFill);
             // 
             // CmdExit
             // 
             this.CmdExit.Text = "Exit*";
             this.CmdExit.Click += new System.EventHandler(this.CmdExit_Click);
+            // 
+            // CmdFill
+            // 
+            this.CmdFill.Text = "Fill*";
+            this.CmdFill.Click += new System.EventHandler(this.CmdFill_Click);
             // 
             // Canvas
             // 
@@ -147,6 +155,7 @@ namespace ValteTia
             PictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
             string[] FormStrings = SysMessages.GetMessage(TMessageId.FormImage);
             Text = FormStrings[0];
+            CmdFill.Text = FormStrings[1];
             FormStrings = null;
             Common.SetFormDefaults(this);
             Visible = false;

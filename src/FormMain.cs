@@ -384,6 +384,7 @@ namespace ValteTia
 						if (Page.Text[0] == KeyChar)
 						{
 							SelectMajorTab((WindowId)i);
+							CanvasRefresh();
 							Result = true;
 							break;
 						}
@@ -1000,20 +1001,20 @@ namespace ValteTia
 					case WindowId.Commentaries:
 					case WindowId.Themes:
 						Database Database             = DBConfiguration.GetDatabaseForModule(ModuleAbr);
-						// With an index map, stepping continues until a verse has a note. It stops
-						// after TotalVerses tries, or when the next step would leave the valid
-						// verse range, in which case the last valid verse is kept.
+						// With an index map, stepping continues until a verse other than the one
+						// shown has a note. It stops after TotalVerses tries, or when the next step
+						// would leave the valid verse range, in which case the note shown is kept.
 						if (Database.IsIndexMap())
 						{
 							int ModuleMaximumCount    = Database.DBVersionClass.TotalVerses;
 							while (--ModuleMaximumCount > 0)
 							{
-								if (Database.IsNoteForVerseNumber(PassageNmbr))
+								if (PassageNmbr != CurrentPassage && Database.IsNoteForVerseNumber(PassageNmbr))
 									break;
 								PassageNmbr          += Adjustment;
 								if (!Database.IsValidVerseNumber(PassageNmbr))
 								{
-									PassageNmbr      -= Adjustment;
+									PassageNmbr       = CurrentPassage;
 									break;
 								}
 							}

@@ -170,7 +170,7 @@ namespace ValteTia
 			// SearchRangeCopy
 			// 
 			this.SearchRangeCopy.BackColor = System.Drawing.SystemColors.Info;
-			this.SearchRangeCopy.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular);
+			this.SearchRangeCopy.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.SearchRangeCopy.Location = new System.Drawing.Point(7, 200);
 			this.SearchRangeCopy.Name = "SearchRangeCopy";
 			this.SearchRangeCopy.Size = new System.Drawing.Size(222, 20);
@@ -343,6 +343,7 @@ namespace ValteTia
 			this.SearchRange.Name = "SearchRange";
 			this.SearchRange.Size = new System.Drawing.Size(220, 22);
 			this.SearchRange.TabIndex = 1;
+			this.SearchRange.TextChanged += new System.EventHandler(this.SearchRange_SelectedValueChanged);
 			// 
 			// InputPanel
 			// 
@@ -737,9 +738,17 @@ namespace ValteTia
 		}
 		private void SearchRange_SelectedValueChanged(object sender, EventArgs e)
 		{
+			// Typed text is taken only once both of its passages are valid. The range ends with
+			// the last verse of the upper passage, so "Joh 3" takes in the whole chapter.
 			int i = SearchRange.Text.IndexOf('-');
-			LowerVerseRange = SearchDatabase.PassageToVerseNumber(SearchRange.Text.Substring(0, i - 1));
-			UpperVerseRange = SearchDatabase.PassageToVerseNumber(SearchRange.Text.Substring(i + 1));
+			int Lower = i < 1 ? -1 : SearchDatabase.PassageToVerseNumber(SearchRange.Text.Substring(0, i));
+			int Upper = 1;
+			Database DB = SearchDatabase;
+			int[] Verses = new int[G.MinimumArrayAllocation];
+			if (Lower == -1 || !DBHyperText.VerseList(new StringBuilder(SearchRange.Text.Substring(i + 1)), ref Upper, ref DB, ref Verses) || DB != SearchDatabase) return;
+			LowerVerseRange = Lower;
+			UpperVerseRange = Upper;
+			SearchRangeCopy.Text = SearchRange.Text;
 		}
 		private void SetSearchDatabase(Database DB, bool SetLimits)
 		{

@@ -29,9 +29,10 @@ namespace ValteTia
             this.FirstEntry = FirstEntry;
             this.DctCtl = DctCtl;
             SelectItem.Items.Clear();
-            // The range is inclusive; a LastEntry below FirstEntry leaves the list empty.
+            // The range is inclusive; a LastEntry below FirstEntry leaves the list empty. Each key
+            // is copied, since TextKeys hands back one shared buffer that the next call overwrites.
             for (int i = FirstEntry; i <= LastEntry; i++)
-                SelectItem.Items.Add(DctCtl.TextKeys(i));
+                SelectItem.Items.Add(DctCtl.TextKeys(i).ToString());
         }
 
         private void CmdExit_Click(object sender, EventArgs e)

@@ -41,8 +41,8 @@ namespace ValteTia
         }  //used to reactive on restart
 
         public static string ApplicationDate()
-                              => File.GetCreationTime(Path.Combine(DBConfiguration.HDPath, "ValteTia.Exe")).ToLongDateString() + " " +
-                                 File.GetCreationTime(Path.Combine(DBConfiguration.HDPath, "ValteTia.Exe")).ToShortTimeString();
+                              => File.GetCreationTime(Path.Combine(DBConfiguration.HDPath, "ValteTia.exe")).ToLongDateString() + " " +
+                                 File.GetCreationTime(Path.Combine(DBConfiguration.HDPath, "ValteTia.exe")).ToShortTimeString();
 
         public static string ApplicationDirectory()
                               => Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);

@@ -962,7 +962,7 @@ namespace ValteTia
 						FormMain.Form_SelectItem.FormInitialSelectItem(SelectedDctCtl, Index2, Index1);
 						SelectedDctCtl = null;
 						Common.ModalFormShow(FormMain.Form_SelectItem, FormMain.Form_Main);
-						return false;
+						return true;
 					}
 					History.PushCurrentState(History.Trace.PushCurrentState_ProcDictionary);
 					int ModuleItem = SelectedDctCtl.BinaryKeys(Index2);
@@ -1004,14 +1004,16 @@ namespace ValteTia
 		{
 			Common.Assign(SearchString, SearchText);
 			DBFontsMap.ConvertUnicodeToOlbGreek(SearchString);
-			CurrentSearchText = SearchText;
-			ChapterText.Length = G.EmptyLength;
-			Caption = G.EmptyString;
 
+			// A search that finds nothing leaves the window, and the search text it shows, as they were.
 			if (DB.ExecuteSearch(SearchString, LowerVerseRange, UpperVerseRange, ref PhraseSearch,
-					out SearchVerses, out Database.TSearchCtl[] SearchCtl, null, out bool SearchIsAllStrongs,
+					out int[] Verses, out Database.TSearchCtl[] SearchCtl, null, out bool SearchIsAllStrongs,
 					out int SearchCtlHead, out int SearchCtlEnd))
 			{
+				SearchVerses = Verses;
+				CurrentSearchText = SearchText;
+				ChapterText.Length = G.EmptyLength;
+				Caption = G.EmptyString;
 				if (FormatVerses(DB, SearchVerses, SearchIsAllStrongs, PhraseSearch, SearchCtlHead, SearchCtlEnd))
 				{
 					Paint.HypertextVerses = Database.CopyVerseList(Paint.HypertextVerses, SearchVerses);
@@ -1020,6 +1022,7 @@ namespace ValteTia
 					return true;
 				}
 			}
+			User.CurrentSearchText = CurrentSearchText;
 			return false;
 		}
 
@@ -1269,7 +1272,6 @@ namespace ValteTia
 					}
 				}
 				User.CurrentSearchText = CurrentSearchText;
-				OriginalCaption = this.Caption;
 				Return = true;
 			}
 			if ((SearchVerses != null) && (SearchVerses[0] > 0))

@@ -104,6 +104,8 @@ namespace ValteTia
                 case Keys.Down: if (Control && FormMain.Form_Main.IsControlPageWindow()) A = Action.ControlPageDown; else A = Action.PageDown; break;
                 case Keys.Left: A = Action.PageUp; break;
                 case Keys.Right: A = Action.PageDown; break;
+                case Keys.PageUp: A = Action.PageUp; break;
+                case Keys.PageDown: A = Action.PageDown; break;
                 case Keys.Return: A = Action.Current; break;
             }   // switch
             

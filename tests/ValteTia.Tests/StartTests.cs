@@ -8,7 +8,7 @@ namespace ValteTia.Tests
         public void MainWindowShowsTheFirstVerseOfAV()
         {
             Assert.StartsWith("\uff571\uff57 In the beginning", Ui.StartText);
-            Assert.Empty(Ui.Messages);
+            Assert.Empty(Ui.StartMessages);
         }
     }
 }

@@ -24,10 +24,13 @@ namespace ValteTia.Tests
         public static DialogResult Answer = DialogResult.OK;
         private static FormMain FMain;
         private static string FStartText;
+        private static string[] FStartMessages;
 
         public static FormMain Main { get { Start(); return FMain; } }
         /// <summary>What the Versions tab showed when the main form was made.</summary>
         public static string StartText { get { Start(); return FStartText; } }
+        /// <summary>The message boxes shown while the main form was made.</summary>
+        public static string[] StartMessages { get { Start(); return FStartMessages; } }
 
         private static void Start()
         {
@@ -57,6 +60,7 @@ namespace ValteTia.Tests
                 FStartText = ShownText(WindowId.FirstWindowId);
             });
             Pump();
+            FStartMessages = Messages.ToArray();
         }
 
         private static void AnswerMessageBoxes(object Sender, EventArgs E)
