@@ -434,11 +434,16 @@ namespace ValteTia
             return Size > 0;
         }
 
-        /// <summary>The nearest note at or before the verse, which covers it; else the verse itself.</summary>
+        /// <summary>
+        /// The nearest note at or before the verse in its chapter, which covers it; else the verse
+        /// itself. The chapter is the default version's.
+        /// </summary>
         public int FindVerseWithNote(int VerseNumber)
         {
-            for (int Verse = VerseNumber; Verse >= 0; Verse--)
-                if (IsNoteForVerseNumber(Verse)) return Verse;
+            Database Version = DBConfiguration.GetDatabaseForModule(User.DefaultVersion);
+            Version.VerseNumberToBookChapterVerse(VerseNumber, out int Book, out int Chapter, out int Verse);
+            for (int Note = VerseNumber; Note > VerseNumber - Verse; Note--)
+                if (IsNoteForVerseNumber(Note)) return Note;
             return VerseNumber;
         }
 

@@ -183,13 +183,16 @@ namespace ValteTia.Tests
         }
 
         [Fact]
-        public void ALibraryItemOpensADictionaryEntry()
+        public void ALibraryItemOpensADictionaryIndexThatShowsItsEntries()
         {
             CloseForms();
             ChooseInLibrary("English Dictionary");
+            FormBook Index = Ui.Run(() => FormBook.FormBookInitialize("Dictionary", -1));
+            Assert.Equal("Dictionary Index", Ui.Run(() => Index.Text));
+            ChooseInBookIndex("Dictionary", "light (noun)");
             Assert.Equal(WindowId.Dictionaries, Ui.Run(() => Ui.Main.FindCurrentWindow()));
             Assert.Equal("Dictionary", Ui.Run(() => Ui.Main.FindCurrentModuleAbr()));
-            Assert.NotEqual("", Ui.ShownText(WindowId.Dictionaries).Trim());
+            Assert.Contains("brightness of the sun", Ui.ShownText(WindowId.Dictionaries));
             CloseForms();
         }
 

@@ -197,5 +197,13 @@ namespace ValteTia.Tests
             Step(ButtonId.BackArrow);
             Assert.Equal(Gen_1_3, CurrentPassage);
         }
+
+        [Fact]
+        public void AVerseShowsTheNoteBeforeItInItsChapterOnly()
+        {
+            Database Notes = Ui.Run(() => DBConfiguration.GetDatabaseForModule("Notes"));
+            Assert.Equal(27, Ui.Run(() => Notes.FindVerseWithNote(30)));
+            Assert.Equal(Joh_1_5, Ui.Run(() => Notes.FindVerseWithNote(Joh_1_5)));
+        }
     }
 }
