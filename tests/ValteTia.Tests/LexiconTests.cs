@@ -14,16 +14,6 @@ namespace ValteTia.Tests
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         private static readonly Type User = typeof(FormMain).Assembly.GetType("ValteTia.User");
 
-        private static object Get(object Target, string Name)
-        {
-            for (Type T = Target.GetType(); T != null; T = T.BaseType)
-            {
-                FieldInfo F = T.GetField(Name, Any);
-                if (F != null) return F.GetValue(Target);
-            }
-            return null;
-        }
-
         private static object CallPaint(string Method, params object[] Args)
         {
             return typeof(Paint).GetMethod(Method, Any).Invoke(null, Args);
@@ -42,38 +32,13 @@ namespace ValteTia.Tests
             Ui.Pump();
         }
 
-        /// <summary>
-        /// Taps the canvas on the first painted run at or after the start of the text, as a finger
-        /// would: mouse down and up on the main form's canvas.
-        /// </summary>
-        private static void Tap(WindowId Window, string What)
-        {
-            Ui.Run(() =>
-            {
-                Paint Paint = Ui.Main.FindPaintClass(Window);
-                object Box = Get(Paint, "TextBoxEx") ?? Get(Paint, "TextBox");
-                int At = Get(Box, "Text").ToString().IndexOf(What);
-                Assert.True(At >= 0, What);
-                foreach (object Run in (IList)Get(Box, "TextControl"))
-                    if ((int)Get(Run, "SelStart") >= At)
-                    {
-                        MouseEventArgs E = new MouseEventArgs(MouseButtons.Left, 1, (short)Get(Run, "X") + 1, (short)Get(Run, "Y") + 1, 0);
-                        typeof(FormMain).GetMethod("Canvas_MouseDown", Any).Invoke(Ui.Main, new object[] { Ui.Main.Canvas, E });
-                        typeof(FormMain).GetMethod("Canvas_MouseUp", Any).Invoke(Ui.Main, new object[] { Ui.Main.Canvas, E });
-                        return;
-                    }
-                Assert.Fail("not painted: " + What);
-            });
-            Ui.Pump();
-        }
-
-        private static ListBox SelectItemList { get { return (ListBox)Get(FormMain.Form_SelectItem, "SelectItem"); } }
+        private static ListBox SelectItemList { get { return (ListBox)Ui.Get(FormMain.Form_SelectItem, "SelectItem"); } }
 
         [Fact]
         public void TappingAStrongsNumberOpensItsLexiconEntry()
         {
             ShowVerse(1, true);
-            Tap(WindowId.FirstWindowId, "\uff58<0430>\uff58");
+            Ui.Tap(WindowId.FirstWindowId, "\uff58<0430>\uff58");
             Assert.Equal(WindowId.Lexicons, Ui.Run(() => Ui.Main.FindCurrentWindow()));
             Assert.Equal("Hebrew", Ui.Run(() => Ui.Main.FindCurrentModuleAbr()));
             // The painted text has the OLB Hebrew letters turned into Unicode.
@@ -84,7 +49,7 @@ namespace ValteTia.Tests
         public void TappingAWordShowsItsDictionaryEntry()
         {
             ShowVerse(2, false);
-            Tap(WindowId.FirstWindowId, "Spirit");
+            Ui.Tap(WindowId.FirstWindowId, "Spirit");
             Assert.Equal(WindowId.Dictionaries, Ui.Run(() => Ui.Main.FindCurrentWindow()));
             Assert.Equal("Dictionary", Ui.Run(() => Ui.Main.FindCurrentModuleAbr()));
             Assert.Contains("The breath of life", Ui.ShownText(WindowId.Dictionaries));
@@ -94,7 +59,7 @@ namespace ValteTia.Tests
         public void AWordWithSeveralEntriesListsThemAndShowsTheChosenOne()
         {
             ShowVerse(2, false);
-            Tap(WindowId.FirstWindowId, "deep");
+            Ui.Tap(WindowId.FirstWindowId, "deep");
             Assert.True(Ui.Run(() => FormMain.Form_SelectItem.Visible));
             Assert.Equal(new[] { "deep (adjective)  [Dictionary]", "deep (noun)  [Dictionary]" },
                 Ui.Run(() => { List<string> L = new List<string>(); foreach (object I in SelectItemList.Items) L.Add(I.ToString()); return L.ToArray(); }));

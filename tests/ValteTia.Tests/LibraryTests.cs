@@ -15,24 +15,7 @@ namespace ValteTia.Tests
     /// </summary>
     public class LibraryTests
     {
-        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-
-        private static object Get(object Target, string Name)
-        {
-            for (Type T = Target.GetType(); T != null; T = T.BaseType)
-            {
-                FieldInfo F = T.GetField(Name, Any);
-                if (F != null) return F.GetValue(Target);
-            }
-            return null;
-        }
-
-        private static void Call(object Target, string Name, params object[] Arguments)
-        {
-            Target.GetType().GetMethod(Name, Any).Invoke(Target, Arguments);
-        }
-
-        private static TreeView Tree { get { return (TreeView)Get(FormMain.Form_Library, "LibraryTree"); } }
+        private static TreeView Tree { get { return (TreeView)Ui.Get(FormMain.Form_Library, "LibraryTree"); } }
 
         /// <summary>Hides the forms a test left open, as their Exit would, without the history.</summary>
         private static void CloseForms()
@@ -52,7 +35,7 @@ namespace ValteTia.Tests
         /// <summary>Opens the library with the key 3 and chooses the item of that title.</summary>
         private static void ChooseInLibrary(string Title)
         {
-            Ui.Run(() => Call(Ui.Main, "FormMain_HotKeys", Keys.D3, false, false, false));
+            Ui.Run(() => Ui.Call(Ui.Main, "FormMain_HotKeys", Keys.D3, false, false, false));
             Ui.Pump();
             Ui.Run(() =>
             {
@@ -78,31 +61,9 @@ namespace ValteTia.Tests
             {
                 FormBook Book = FormBook.FormBookInitialize(ModuleAbr, -1);
                 Assert.True(Book.Visible);
-                ListBox Index = (ListBox)Get(Book, "Index");
+                ListBox Index = (ListBox)Ui.Get(Book, "Index");
                 for (int i = 0; i < Index.Items.Count; i++)
                     if (Index.Items[i].ToString().Trim() == Caption) Index.SelectedIndex = i;
-            });
-            Ui.Pump();
-        }
-
-        /// <summary>Taps the canvas on the first painted token at or after the text, as a finger would.</summary>
-        private static void Tap(WindowId Window, string What)
-        {
-            Ui.Run(() =>
-            {
-                Paint Paint = Ui.Main.FindPaintClass(Window);
-                object Box = Get(Paint, "TextBoxEx") ?? Get(Paint, "TextBox");
-                int At = Get(Box, "Text").ToString().IndexOf(What);
-                Assert.True(At >= 0, What);
-                foreach (object Control in (IList)Get(Box, "TextControl"))
-                    if ((int)Get(Control, "SelStart") >= At)
-                    {
-                        MouseEventArgs E = new MouseEventArgs(MouseButtons.Left, 1, (short)Get(Control, "X") + 1, (short)Get(Control, "Y") + 1, 0);
-                        Call(Ui.Main, "Canvas_MouseDown", Ui.Main.Canvas, E);
-                        Call(Ui.Main, "Canvas_MouseUp", Ui.Main.Canvas, E);
-                        return;
-                    }
-                Assert.Fail("not painted: " + What);
             });
             Ui.Pump();
         }
@@ -119,14 +80,14 @@ namespace ValteTia.Tests
             return Ui.Run(() =>
             {
                 List<string> Result = new List<string>();
-                foreach (object Item in ((ListBox)Get(Book, "Index")).Items) Result.Add(Item.ToString().Trim());
+                foreach (object Item in ((ListBox)Ui.Get(Book, "Index")).Items) Result.Add(Item.ToString().Trim());
                 return Result;
             });
         }
 
         private static bool ImageShown
         {
-            get { return Ui.Run(() => FormMain.Form_Image.Visible && ((PictureBox)Get(FormMain.Form_Image, "PictureBox")).Image != null); }
+            get { return Ui.Run(() => FormMain.Form_Image.Visible && ((PictureBox)Ui.Get(FormMain.Form_Image, "PictureBox")).Image != null); }
         }
 
         // ------------------------------ Jobs ------------------------------
@@ -135,7 +96,7 @@ namespace ValteTia.Tests
         public void TheKey3OpensTheLibraryTreeOfPPCLib()
         {
             CloseForms();
-            Ui.Run(() => Call(Ui.Main, "FormMain_HotKeys", Keys.D3, false, false, false));
+            Ui.Run(() => Ui.Call(Ui.Main, "FormMain_HotKeys", Keys.D3, false, false, false));
             Ui.Pump();
             Assert.True(Ui.Run(() => FormMain.Form_Library.Visible));
             Assert.Equal("Books Dictionaries Maps", Ui.Run(() =>
@@ -216,20 +177,20 @@ namespace ValteTia.Tests
             Ui.Run(() =>
             {
                 FormImage Image = FormMain.Form_Image;
-                PictureBox Box = (PictureBox)Get(Image, "PictureBox");
-                Panel Canvas = (Panel)Get(Image, "Canvas");
+                PictureBox Box = (PictureBox)Ui.Get(Image, "PictureBox");
+                Panel Canvas = (Panel)Ui.Get(Image, "Canvas");
                 Assert.Equal(480, Box.Image.Width);
                 // The map is larger than the screen: it starts as a corner thumbnail, and Fill
                 // makes the picture box fill the canvas.
                 Assert.True(Box.Width < Canvas.Width);
-                ((MenuItem)Get(Image, "CmdFill")).PerformClick();
+                ((MenuItem)Ui.Get(Image, "CmdFill")).PerformClick();
                 Assert.Equal(Canvas.Width, Box.Width);
                 // A tap on the right half moves the picture left.
-                Call(Image, "Canvas_MouseUp", Canvas, new MouseEventArgs(MouseButtons.Left, 1, Canvas.Width - 5, 5, 0));
+                Ui.Call(Image, "Canvas_MouseUp", Canvas, new MouseEventArgs(MouseButtons.Left, 1, Canvas.Width - 5, 5, 0));
                 using (System.Drawing.Bitmap Shot = new System.Drawing.Bitmap(Canvas.Width, Canvas.Height))
                 using (System.Drawing.Graphics G = System.Drawing.Graphics.FromImage(Shot))
-                    Call(Image, "Canvas_Paint", Canvas, new PaintEventArgs(G, Canvas.ClientRectangle));
-                Assert.True((int)Get(Image, "OriginX") > 0);
+                    Ui.Call(Image, "Canvas_Paint", Canvas, new PaintEventArgs(G, Canvas.ClientRectangle));
+                Assert.True((int)Ui.Get(Image, "OriginX") > 0);
             });
             CloseForms();
         }
@@ -240,7 +201,7 @@ namespace ValteTia.Tests
             CloseForms();
             ChooseInLibrary("About the maps");
             Assert.Equal("MapAtlas", Ui.Run(() => Ui.Main.FindCurrentModuleAbr()));
-            Tap(WindowId.Books, "see map 1");
+            Ui.Tap(WindowId.Books, "see map 1");
             Assert.True(ImageShown);
             CloseForms();
         }
@@ -284,8 +245,8 @@ namespace ValteTia.Tests
         public void TheBookIndexReadsItsModulesPointersAndHeadings()
         {
             FormBook Book = OpenBookIndex("Book");
-            Assert.Equal(new[] { "Book", "Image" }, ((List<string>)Get(Book, "Modules")).ToArray());
-            List<int> Pointers = (List<int>)Get(Book, "ModuleIndexPtrs");
+            Assert.Equal(new[] { "Book", "Image" }, ((List<string>)Ui.Get(Book, "Modules")).ToArray());
+            List<int> Pointers = (List<int>)Ui.Get(Book, "ModuleIndexPtrs");
             List<string> Captions = Rows(Book);
             Assert.Equal(Pointers.Count, Captions.Count);
             Assert.Equal(0, Pointers[Captions.IndexOf("Part Two: Isaac and Jacob")]);

@@ -116,5 +116,48 @@ namespace ValteTia.Tests
             FieldInfo Text = typeof(Paint).GetField("ChapterText", BindingFlags.NonPublic | BindingFlags.Instance);
             return Text.GetValue(Paint).ToString();
         }
+
+        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        /// <summary>A field of the object, of its own class or a base class.</summary>
+        public static object Get(object Target, string Name)
+        {
+            for (Type T = Target.GetType(); T != null; T = T.BaseType)
+            {
+                FieldInfo F = T.GetField(Name, Any);
+                if (F != null) return F.GetValue(Target);
+            }
+            return null;
+        }
+
+        public static void Call(object Target, string Name, params object[] Arguments)
+        {
+            Target.GetType().GetMethod(Name, Any).Invoke(Target, Arguments);
+        }
+
+        /// <summary>
+        /// Taps the canvas on the first painted run at or after the text, as a finger would:
+        /// mouse down and up on the main form's canvas.
+        /// </summary>
+        public static void Tap(WindowId Window, string What)
+        {
+            Run(() =>
+            {
+                Paint Paint = Main.FindPaintClass(Window);
+                object Box = Get(Paint, "TextBoxEx") ?? Get(Paint, "TextBox");
+                int At = Get(Box, "Text").ToString().IndexOf(What);
+                Assert.True(At >= 0, What);
+                foreach (object Control in (System.Collections.IList)Get(Box, "TextControl"))
+                    if ((int)Get(Control, "SelStart") >= At)
+                    {
+                        MouseEventArgs E = new MouseEventArgs(MouseButtons.Left, 1, (short)Get(Control, "X") + 1, (short)Get(Control, "Y") + 1, 0);
+                        Call(Main, "Canvas_MouseDown", Main.Canvas, E);
+                        Call(Main, "Canvas_MouseUp", Main.Canvas, E);
+                        return;
+                    }
+                Assert.Fail("not painted: " + What);
+            });
+            Pump();
+        }
     }
 }
