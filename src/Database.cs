@@ -344,7 +344,7 @@ namespace ValteTia
 
         /// <summary>
         /// Writes the verse's tokens as text, leaving out what the view options hide. A negative
-        /// token is a search hit and is shown in bold.
+        /// token is a search hit and is shown in the highlight colour.
         /// </summary>
         public StringBuilder GetTextForVerseFromBinaryVector(int[] TextVector, int VerseNumber)
         {
@@ -380,9 +380,9 @@ namespace ValteTia
                 }
                 else
                 {
-                    if (Hit) VerseText.Append(G.FCBold);
+                    if (Hit) VerseText.Append(G.FCOlbBold);
                     VerseText.Append(TokenToWord(Token));
-                    if (Hit) VerseText.Append(G.FCBold);
+                    if (Hit) VerseText.Append(G.FCOlbBold);
                 }
             }
             if (VerseText.Length - Start > 1)

@@ -15,7 +15,7 @@ namespace ValteTia.Tests
     {
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         private const string WholeBible = "Gen 1:1 - Rev 22:21";
-        private static readonly string Bold = G.FCBold.ToString();
+        private static readonly string Highlight = G.FCOlbBold.ToString();
         private static readonly string Verse = G.FCVerseHighlight.ToString();
 
         /// <summary>Strong's numbers are hidden, as at a first start.</summary>
@@ -123,7 +123,7 @@ namespace ValteTia.Tests
             Search("light");
             Assert.Equal((int)WindowId.Search, Ui.Run(() => Ui.Main.WndBaseTabSheet.SelectedIndex));
             Assert.Equal("1/17 light", Caption);
-            Assert.StartsWith(Verse + "Gen 1:3" + Verse + " God spoke the word: Let there be " + Bold + "light" + Bold + ".", Shown);
+            Assert.StartsWith(Verse + "Gen 1:3" + Verse + " God spoke the word: Let there be " + Highlight + "light" + Highlight + ".", Shown);
             Assert.Contains(Verse + "Joh 1:4" + Verse, Shown);
             Assert.Empty(Ui.Messages);
         }
@@ -268,8 +268,8 @@ namespace ValteTia.Tests
             Assert.Equal("Gen 1:4, Gen 1:5, Gen 1:18, Joh 1:5, Joh 3:19", Found("light ... darkness", true));
             Assert.Equal("Joh 3:19", Found("darkness " + Database.AnyWords + " light"));
             Search("God made", true);
-            Assert.Contains(Bold + "God" + Bold + " " + Bold + "made" + Bold + " the heavens", Shown);
-            Assert.DoesNotContain(Bold + "God" + Bold + " he made", Shown);
+            Assert.Contains(Highlight + "God" + Highlight + " " + Highlight + "made" + Highlight + " the heavens", Shown);
+            Assert.DoesNotContain(Highlight + "God" + Highlight + " he made", Shown);
         }
 
         [Fact]
