@@ -18,7 +18,8 @@ namespace ValteTia
             Fonts = 0,
             Colours = 1,
             Version = 2,
-            About = 3
+            Options = 3,
+            About = 4
         }
 
         private System.ComponentModel.IContainer components;

@@ -970,6 +970,9 @@ namespace ValteTia
 
 		private void ToolBar_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
 		{
+			// The device's toolbar never takes the keyboard. Here a click gives it the focus, and
+			// the arrow keys would then only move the focus, so the tabs take it back.
+			WndBaseTabSheet.Focus();
 			ButtonId Id                           = (ButtonId)e.Button.ImageIndex;
 			ToolBar_ButtonClick(Id);
 		}

@@ -139,7 +139,12 @@ namespace ValteTia
 			FormInitializeText(NoteType);
 			// Now configure the dialog
 			FormPassageExecute(MsgId, Caption, true, G.EmptyString, -1);
+			// On the device the menu bar takes no room from the form. Here, once the defaults set
+			// the border, it takes part of the client height that FormResizeAreas laid out; the form
+			// is given that height back.
+			Size DesignSize = ClientSize;
 			Common.SetFormDefaults(this);
+			ClientSize = DesignSize;
 
 			FontHeight	    = FormFont().TextHeight;
 			WindowId		WindowId = (NoteType == TNoteType.Vsn) ? WindowId.FirstWindowId :  WindowId.Commentaries;

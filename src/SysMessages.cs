@@ -235,7 +235,7 @@ public static class SysMessages {
   /// </summary>
   public static bool Query(string MessageText, string Caption) {
     Common.ModalFormCount++;
-    bool Result = (MessageBox.Show(MessageText, Caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK);
+    bool Result = (ShowBox(MessageText, Caption, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK);
     Common.ModalFormCount--;
     return Result;
   }
@@ -252,13 +252,30 @@ public static class SysMessages {
     } else {
       FormattedText = Msg[0] + LeftBracket + Modifier + RightBracket;
     }
-    MessageBox.Show(FormattedText, Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+    ShowBox(FormattedText, Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
     Common.ModalFormCount--;
   }
   public static void ShowMessage(string MessageText, string Caption) {
     Common.ModalFormCount++;
-    MessageBox.Show(MessageText, Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+    ShowBox(MessageText, Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
     Common.ModalFormCount--;
+  }
+  /// <summary>
+  /// The box has no owner. On the device the form that had the keyboard gets it back when the box
+  /// closes; here no window would have it, so that form is given the focus again.
+  /// </summary>
+  private static DialogResult ShowBox(string MessageText, string Caption, MessageBoxButtons Buttons, MessageBoxIcon Icon) {
+    Form Focused = null;
+    foreach (Form Form in Application.OpenForms) {
+      if (Form.ContainsFocus) {
+        Focused = Form;
+      }
+    }
+    DialogResult Result = MessageBox.Show(MessageText, Caption, Buttons, Icon, MessageBoxDefaultButton.Button1);
+    if (Focused != null) {
+      Focused.Focus();
+    }
+    return Result;
   }
   private static void StripComments(List<string> Messages) {
     // Walks backwards so RemoveAt does not shift lines that have not been visited yet. Only lines

@@ -56,6 +56,14 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void TheRightButtonOnAWordLeavesTheWindowAsItWas()
+        {
+            ShowVerse(2, false);
+            Ui.Tap(WindowId.FirstWindowId, "Spirit", MouseButtons.Right);
+            Assert.Equal(WindowId.FirstWindowId, Ui.Run(() => Ui.Main.FindCurrentWindow()));
+        }
+
+        [Fact]
         public void AWordWithSeveralEntriesListsThemAndShowsTheChosenOne()
         {
             ShowVerse(2, false);

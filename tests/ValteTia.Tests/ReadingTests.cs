@@ -99,6 +99,26 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void PassageDialogShowsItsTabsBelowTheInputRowAndAPageOfRowsInTheBookPage()
+        {
+            Key(Keys.D1);
+            try
+            {
+                Ui.Run(() =>
+                {
+                    FormPassage Form = FormMain.Form_Passage;
+                    Assert.True(Field<Panel>(Form, "PanelTabControl").Top >= Field<Panel>(Form, "PanelInputArea").Bottom);
+                    int Rows = Field<int>(Form, "NumberOfRows") * Field<int>(Form, "FontHeight");
+                    Assert.True(Rows <= Field<Panel>(Form, "SelectBookCanvas").Height);
+                });
+            }
+            finally
+            {
+                Ui.Run(() => Call(FormMain.Form_Passage, "CmdExit_Click", null, EventArgs.Empty));
+            }
+        }
+
+        [Fact]
         public void OldTestamentPassageIsRefusedByTheLockedProgram()
         {
             GoTo("Jn 3:16");
@@ -152,6 +172,24 @@ namespace ValteTia.Tests
             Key(Keys.PageDown);
             Assert.True(Down > Line);
             Assert.Equal(Down, Ui.Run(() => Ui.Main.FindPaintClass(WindowId.FirstWindowId).LineCtlIndex));
+        }
+
+        [Fact]
+        public void ArrowKeysStillStepAfterAToolbarClick()
+        {
+            GoTo("Jn 3:16");
+            Ui.Run(() =>
+            {
+                // Here a click on the toolbar gives it the focus before the click is handled.
+                ToolBar Bar = Field<ToolBar>(Ui.Main, "ToolBar");
+                Bar.Focus();
+                typeof(FormMain).GetMethod("ToolBar_ButtonClick", Any, null, new[] { typeof(object), typeof(ToolBarButtonClickEventArgs) }, null)
+                    .Invoke(Ui.Main, new object[] { Bar, new ToolBarButtonClickEventArgs(Field<ToolBarButton>(Ui.Main, "ToolBtnForward")) });
+            });
+            Ui.Pump();
+            Assert.Equal("Joh 3:17", Caption);
+            Ui.Press(Keys.Right);
+            Assert.Equal("Joh 3:18", Caption);
         }
 
         [Fact]

@@ -153,6 +153,9 @@ namespace ValteTia.Tests
             Assert.Contains("zebra", Ui.Messages[0]);
             Assert.Equal("1/22 love", Caption);
             Assert.Equal(Before, Shown);
+            // Once the box is closed the keys are the main window's again.
+            Ui.Press(Keys.Right);
+            Assert.Equal("2/22 love", Caption);
         }
 
         [Fact]

@@ -232,6 +232,29 @@ namespace ValteTia.Tests
             Click(Customize, "CmdExit");
         }
 
+        [Fact]
+        public void TheAboutTabAloneRefreshesTheMemoryFigure()
+        {
+            OpenCustomize();
+            try
+            {
+                Ui.Run(() =>
+                {
+                    Label Memory = Field<Label>(Customize, "Memory");
+                    TabControl Tabs = Field<TabControl>(Customize, "TabControl");
+                    Memory.Text = "";
+                    Tabs.SelectedTab = Field<TabPage>(Customize, "TabOptions");
+                    Assert.Equal("", Memory.Text);
+                    Tabs.SelectedTab = Field<TabPage>(Customize, "TabAbout");
+                    Assert.Contains("K 4096K (.Net)", Memory.Text);
+                });
+            }
+            finally
+            {
+                Click(Customize, "CmdExit");
+            }
+        }
+
         //--- Help -----------------------------------------------------------------------------
 
         private static int HelpProcess()

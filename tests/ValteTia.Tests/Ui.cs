@@ -135,11 +135,39 @@ namespace ValteTia.Tests
             Target.GetType().GetMethod(Name, Any).Invoke(Target, Arguments);
         }
 
+        private static Control Focused(Control Parent)
+        {
+            foreach (Control C in Parent.Controls)
+            {
+                Control Inner = C.Focused ? C : Focused(C);
+                if (Inner != null) return Inner;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A key pressed on the main window, delivered as the message loop delivers it: to the
+        /// control that has the focus, through its dialog keys first. With no control focused it
+        /// goes nowhere.
+        /// </summary>
+        public static void Press(Keys Key)
+        {
+            Run(() =>
+            {
+                Control Control = Focused(Main);
+                if (Control == null) return;
+                Message M = Message.Create(Control.Handle, 0x100, (IntPtr)Key, IntPtr.Zero);
+                if (Control.PreProcessControlMessage(ref M) != PreProcessControlState.MessageProcessed)
+                    typeof(Control).GetMethod("WndProc", Any).Invoke(Control, new object[] { M });
+            });
+            Pump();
+        }
+
         /// <summary>
         /// Taps the canvas on the first painted run at or after the text, as a finger would:
-        /// mouse down and up on the main form's canvas.
+        /// mouse down and up on the main form's canvas. The right button stands for press-and-hold.
         /// </summary>
-        public static void Tap(WindowId Window, string What)
+        public static void Tap(WindowId Window, string What, MouseButtons Button = MouseButtons.Left)
         {
             Run(() =>
             {
@@ -150,7 +178,7 @@ namespace ValteTia.Tests
                 foreach (object Control in (System.Collections.IList)Get(Box, "TextControl"))
                     if ((int)Get(Control, "SelStart") >= At)
                     {
-                        MouseEventArgs E = new MouseEventArgs(MouseButtons.Left, 1, (short)Get(Control, "X") + 1, (short)Get(Control, "Y") + 1, 0);
+                        MouseEventArgs E = new MouseEventArgs(Button, 1, (short)Get(Control, "X") + 1, (short)Get(Control, "Y") + 1, 0);
                         Call(Main, "Canvas_MouseDown", Main.Canvas, E);
                         Call(Main, "Canvas_MouseUp", Main.Canvas, E);
                         return;
