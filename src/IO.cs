@@ -67,7 +67,7 @@ namespace ValteTia
             while (OpenFiles.Count > 0)
             {
                 IOCtl = OpenFiles[OpenFiles.Count - 1];
-                Close(ref IOCtl);
+                IOCtl.Dispose();
                 _ = OpenFiles.Remove(IOCtl);
             }
             // A final guard so the list is empty even if some entry was not removed.
@@ -157,15 +157,22 @@ namespace ValteTia
             try
             {
                 // Writers are flushed before the stream is closed so buffered data reaches the
-                // file. Modes that can write also flush the stream itself.
-                if (fileMode != eFileMode.NotOpen)
+                // file. Modes that can write also flush the stream itself. The stream is closed
+                // even when a flush fails.
+                try
                 {
-                    if (streamWriter != null) streamWriter.Flush();
-                    if (binaryWriter != null) binaryWriter.Flush();
-                    if (fileMode == eFileMode.AppendText || fileMode == eFileMode.OutputBinary || fileMode == eFileMode.OutputText || fileMode == eFileMode.UpdateBinary)
-                        fileStream.Flush();
+                    if (fileMode != eFileMode.NotOpen)
+                    {
+                        if (streamWriter != null) streamWriter.Flush();
+                        if (binaryWriter != null) binaryWriter.Flush();
+                        if (fileMode == eFileMode.AppendText || fileMode == eFileMode.OutputBinary || fileMode == eFileMode.OutputText || fileMode == eFileMode.UpdateBinary)
+                            fileStream.Flush();
+                    }
                 }
-                fileStream.Close();
+                finally
+                {
+                    fileStream.Close();
+                }
                 fileStream = null;
             }
             catch (Exception E)
@@ -655,9 +662,9 @@ namespace ValteTia
                     char Ch = Data[X];
                     char oCh = Ch;   //[EOL] signal
 
-                    // Characters at \xff40 and above carry a code in their high byte. Only the low
-                    // byte is written, after a backslash.
-                    if (Ch >= '\xff40')   //if it's a coded char
+                    // Characters from \xff40 to the last format code carry a code in their high
+                    // byte. Only the low byte is written, after a backslash.
+                    if (Ch >= '\xff40' && Ch <= G.FCStrongsNumbers)   //if it's a coded char
                     {
                         StrBld.Append('\\');
                         Ch = (char)(Ch & '\x00ff'); //mask off coding

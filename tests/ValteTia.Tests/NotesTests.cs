@@ -156,6 +156,22 @@ namespace ValteTia.Tests
             Assert.Equal("\uff41Learn this verse by heart. Then read 1 John 4:9 with it.\uff41\uff47", Ui.ShownText(WindowId.Commentaries));
         }
 
+        [Fact]
+        public void AUsersNoteWithHalfWidthCharactersIsShown()
+        {
+            string Note = System.IO.Path.Combine(DBConfiguration.UDPath, "Notes00", "N00003.Txt");
+            System.IO.File.WriteAllText(Note, "The light \uff62first\uff63.\n");
+            try
+            {
+                SetPassage(Gen_1_3);
+                Assert.Contains("first", ShowTab(WindowId.Commentaries, "Notes"));
+            }
+            finally
+            {
+                System.IO.File.Delete(Note);
+            }
+        }
+
         // The rules the jobs rest on.
 
         [Fact]

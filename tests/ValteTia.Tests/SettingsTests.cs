@@ -147,6 +147,24 @@ namespace ValteTia.Tests
             }
         }
 
+        [Fact]
+        public void ABookmarkWhoseHistoryIsBadKeepsItsSettingsForTheNextSave()
+        {
+            CreateBookmark("History Bad");
+            CreateBookmark("History Next");
+            string Bad = FormBookmark.GetBookmarkPath("History Bad");
+            string[] Lines = File.ReadAllLines(Bad);
+            Lines[15] = "15TabHistory=Bad";
+            File.WriteAllLines(Bad, Lines);
+            OpenBookmarks(0);
+            Ui.Run(() => Field<ListBox>(Bookmarks, "SelectBookmark").SelectedItem = "History Bad");
+            Ui.Pump();
+            CreateBookmark("History Saved");
+            string Saved = File.ReadAllText(FormBookmark.GetBookmarkPath("History Saved"));
+            Assert.Contains("08BackgroundColour=" + ((Color)UserValue("BackgroundColour")).ToArgb(), Saved);
+            Assert.Contains("10Fontname=" + UserValue("Fontname") + "\n", Saved);
+        }
+
         //--- Customize ------------------------------------------------------------------------
 
         private static FormCustomize Customize { get { return Field<FormCustomize>(typeof(FormMain), "Form_Customize"); } }
@@ -338,6 +356,17 @@ namespace ValteTia.Tests
             {
                 Click(Ui.Main, "MenuViewStrongsNumbers");
             }
+        }
+
+        [Fact]
+        public void ClosingAllFilesEndsWhenAFileIsListedTwice()
+        {
+            IO File = new IO();
+            string Messages = Path.Combine(DBConfiguration.HDPath, "Messages.Eng");
+            Assert.True(File.Open(Messages, eFileMode.InputText) && File.Open(Messages, eFileMode.InputText));
+            Thread Close = new Thread(IO.CloseAllOpenFiles) { IsBackground = true };
+            Close.Start();
+            Assert.True(Close.Join(10000));
         }
 
         [Fact]
