@@ -164,6 +164,10 @@ public static class SysMessages {
   }
   public static void Dispose() {
     for (int i = Messages.GetLowerBound(0); i <= Messages.GetUpperBound(0); i++) {
+      // The "_ZEnd" slot is never filled.
+      if (Messages[i] == null) {
+        continue;
+      }
       for (int j = Messages[i].GetLowerBound(0); j <= Messages[i].GetUpperBound(0); j++) {
         Messages[i][j] = null;
       }
@@ -286,9 +290,8 @@ public static class SysMessages {
         if (Index == 0) {
           Messages[i] = string.Empty;
         } else {
-          // Cuts at Index - 1, so the character just before "//" is dropped along with the
-          // comment.
-          Messages[i] = Messages[i].Substring(0, Index - 1).TrimEnd(null);
+          // Cuts at Index, so only the comment and the blanks before it are dropped.
+          Messages[i] = Messages[i].Substring(0, Index).TrimEnd(null);
         }
         if (string.IsNullOrEmpty(Messages[i])) {
           Messages.RemoveAt(i);
