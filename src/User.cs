@@ -204,10 +204,14 @@ namespace ValteTia
        /// Moves Item to the front and keeps the rest in recency order. If Item is already present,
        /// its old copy is removed. If it is not, the last slot is dropped. Example: with [A,B,C]
        /// and B added, the result is [B,A,C]. With a full stack of 7 and a new D added, the oldest
-       /// entry falls off.
+       /// entry falls off. An empty Item is not added, so the stack stays packed.
        /// </summary>
        static void AddToStack(string Item, string[] Stack)
        {
+          if (String.IsNullOrEmpty(Item))
+          {
+             return;
+          }
           // This starts at the last slot, so a new item shifts everything down even when the loop
           // stops early at an empty slot.
           int StackPos = Stack.GetUpperBound(0);
@@ -623,12 +627,12 @@ namespace ValteTia
           CurrentStrongsNumber = AssignToInt(TUserSettings.CurrentStrongsNumber, CurrentStrongsNumber);
 
           LoadWindowTabSettings(FormMain.Form_Main.WndBaseTabSheet);
-          // If the history is rejected, the bookmark file is deleted and the slots are cleared.
-          // Fields that were already set above keep their loaded values.
+          // If the history is rejected, the bookmark file is deleted and the history slot is
+          // cleared. The other slots keep the values loaded above, as their fields do.
           if (!History.FromString(TabHistory))
           {
              IO.FileDelete(CurrentBookmarkNamePath);
-             Clear();
+             TabHistory = G.EmptyString;
              Result = false;
           }
 

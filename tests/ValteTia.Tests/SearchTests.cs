@@ -181,6 +181,11 @@ namespace ValteTia.Tests
             Assert.Equal("light", Ui.Run(() => (string)Texts.Items[1]));
             Assert.Equal("Joh 1 - Joh 3", Ui.Run(() => (string)Ranges.Items[1]));
             Ui.Run(() => Click(Form, "CmdExit_Click"));
+            // A search with the range emptied keeps the ranges listed.
+            Search("darkness", false, "");
+            Open();
+            Assert.Equal(WholeBible, Ui.Run(() => (string)Field<ComboBox>(Form, "SearchRange").Items[0]));
+            Ui.Run(() => Click(Form, "CmdExit_Click"));
         }
 
         //--- Ranges ----------------------------------------------------------------------------
