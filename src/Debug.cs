@@ -206,11 +206,10 @@ namespace ValteTia
                 + "\r\nTime of Error: " + NowTime.ToLongDateString() + ' ' + NowTime.ToLongTimeString()
                 + "\r\n" + e.ToString() + "\r\n\r\n"; 
             string[] Files = IO.DirectoryFilenames(DBConfiguration.UDPath, "Error*.*");
-            // The id is the count of existing error files plus 100, and the leading 1 is dropped
-            // to give a two-digit number. For example, 3 existing files give 103, which becomes
-            // Error03.Txt.
-            Int32 ErrorFileId = Files.GetUpperBound(0) + 101;
-            string FName = "Error" + ErrorFileId.ToString().Substring(1) + ".Txt";
+            // The id is the count of existing error files, given at least two digits. For
+            // example, 3 existing files give Error03.Txt, and 100 give Error100.Txt.
+            Int32 ErrorFileId = Files.GetUpperBound(0) + 1;
+            string FName = "Error" + ErrorFileId.ToString("00") + ".Txt";
             // The file is written only when the folder path is set. The message is shown either
             // way.
             if (G.IsStringAssigned(DBConfiguration.UDPath))

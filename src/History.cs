@@ -252,6 +252,7 @@ public static bool FromString(string HistoryString)
       TabHistory[0] = InitialTab();
       // Tab still holds whatever the parser left, so every field Pop depends on is set explicitly
       // here.
+      Tab.HistoryType = THistoryType.MainWindow;
       Tab.ModuleAbr = User.DefaultVersion;
       Tab.LineCtlIndex = 0;
       Tab.NoteNmbr = 1;

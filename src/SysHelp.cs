@@ -20,6 +20,8 @@ namespace ValteTia
 
         public static void MenuHelp()
         {
+            // A viewer started before is closed first, so the record never loses a running one.
+            FreeAndNull();
             unsafe
             {
                 // The process info is pinned so CreateProcess can write the process details into
