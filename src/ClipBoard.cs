@@ -34,7 +34,7 @@ namespace ValteTia
         /// </summary>
         public static string GetText()
         {
-            return (Clipboard.GetDataObject().GetData(DataFormats.UnicodeText) as string) ?? String.Empty;
+            return (Clipboard.GetDataObject()?.GetData(DataFormats.UnicodeText) as string) ?? String.Empty;
         }
 
         /// <summary>

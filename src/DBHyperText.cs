@@ -113,7 +113,8 @@ namespace ValteTia
         static private void AddVersesToVerseList(ref int[] Verses, int FromVerse, int ToVerse)
         {
             int Count = ToVerse - FromVerse + 1;
-            Verses = ExpandVerseListArray(Verses, Count);
+            // A range whose end is still to come (ToVerse 0) stores its first verse alone.
+            Verses = ExpandVerseListArray(Verses, Math.Max(Count, 1));
             // Verses[0] holds the count and Verses[1..count] the list, so element 0 is never a
             // verse; the first verse of a range is skipped when it equals the last one stored, so
             // ranges that touch do not list it twice.
@@ -319,12 +320,12 @@ namespace ValteTia
             int[] NewArray = Array;
             if (SizeToBeAdded + Array[0] >= Array.Length) 
             {
-                // The array is grown to the next power of two of at least 128 that covers the
-                // count plus max(SizeToBeAdded, 32); with 100 stored and 50 to add that is 150,
-                // which gives 256.
+                // The array is grown to the next power of two of at least 128 that is above the
+                // count plus max(SizeToBeAdded, 32), as slot 0 holds the count; with 100 stored
+                // and 50 to add that is 150, which gives 256.
                 int NewArraySize = Array[0] + Math.Max(SizeToBeAdded, 32);
                 int IncrementSizeBy = 128;
-                for (; IncrementSizeBy < NewArraySize; IncrementSizeBy *= 2) ;
+                for (; IncrementSizeBy <= NewArraySize; IncrementSizeBy *= 2) ;
                 
                 NewArray = new int[IncrementSizeBy];
                 // Copying runs up to index Array[0] inclusive because slot 0 is the count and

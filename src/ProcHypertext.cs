@@ -58,7 +58,7 @@ namespace ValteTia {
                                 break;
                             case TNoteType.Img:
                                 // The image form is shown only when the image loads.
-                                if (!FormMain.Form_Image.LoadImage(ModuleAbr, LinkIndex, G.EmptyString)) break;
+                                if (!FormMain.Form_Image.LoadImage(LinkDB.ModuleAbr, LinkIndex, G.EmptyString)) break;
                                 Common.ModalFormShow(FormMain.Form_Image, Owner);
                                 break;
                         }

@@ -215,9 +215,10 @@ namespace ValteTia
                 if ((LineCtl.CurrentStyle & G.FCFontStyle.Greek) == G.FCFontStyle.Greek)
                     C = DBFontsMap.FromOlbGreekToUnicode(C);
                 // Hebrew is converted in place in the shared text, so later paints, hit tests and
-                // the hypertext lookups see the converted characters.
+                // the hypertext lookups see the converted characters; a converted character is
+                // not in the OLB table, so a later paint leaves it as it is.
                 if ((LineCtl.CurrentStyle & G.FCFontStyle.Hebrew) == G.FCFontStyle.Hebrew)
-                    Text[I1] = DBFontsMap.FromOlbHebrewToUnicode(C);
+                    Text[I1] = C = DBFontsMap.FromOlbHebrewToUnicode(C);
 
                 // The paragraph code 'ｇ' falls through to the character branch so that it forces a
                 // line break there.
@@ -470,10 +471,12 @@ namespace ValteTia
                     if (Index-- <= 0)
                     {
                         // The result is the line just before the first line that starts after the
-                        // code, which is the line holding that code.
+                        // code, which is the line holding that code; with no such line it is the
+                        // last line.
                         for (int J = 0; J <= LineCtlEnd; J++)
                             if (LineControl[J].SelStart > I)
                                 return Math.Max(J - 1, 0);
+                        return Math.Max(LineCtlEnd, 0);
                     }
 
             return 0;
@@ -613,16 +616,16 @@ namespace ValteTia
                         if (!FormatFound)
                             return HypertextWord;
                     }
-
-                    for (int J = I + 1; J < Text.Length; J++)
-                    {
-                        char C = Text[J];
-                        if (C == FormatCode)
+                    else
+                        for (int J = I + 1; J < Text.Length; J++)
                         {
-                            EndSelStart = J - 1;
-                            break;
-                        }
-                    }   // for (int J = I + 1; ...
+                            char C = Text[J];
+                            if (C == FormatCode)
+                            {
+                                EndSelStart = J - 1;
+                                break;
+                            }
+                        }   // for (int J = I + 1; ...
 
                     int L = EndSelStart - StartSelStart + 1;
                     // The copy is capped at the buffer capacity, and the static buffer is reused,
@@ -677,7 +680,7 @@ namespace ValteTia
                     I = Math.Min(Text.Length, I);
 
                     int StartSelStart = 0;
-                    int EndSelStart = 0;
+                    int EndSelStart = Text.Length - 1;
                     Char FormatCode = '\0';
 
                     for (int J = I; J >= 0; --J)
@@ -764,12 +767,12 @@ namespace ValteTia
                 if (Y >= TextControl[I].Y)
                 {
                     int K = TextControl[I].Y;
-                    for (int J = I; J >= 1; --J)
+                    for (int J = I; J >= 0; --J)
                     {
-                        if (X >= TextControl[J].X)
-                            return TextControl[J].SelStart;
                         if (K != TextControl[J].Y)
                             return TextControl[J + 1].SelStart;
+                        if (X >= TextControl[J].X)
+                            return TextControl[J].SelStart;
                     }
                     break;
                 }

@@ -207,6 +207,18 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void APictureLinkToTheAtlasFromABookShowsThePicture()
+        {
+            CloseForms();
+            ChooseInLibrary("The Covenant under the Stars");
+            // A number above 1000000 names a picture of the module the link names.
+            Ui.Run(() => typeof(FormMain).Assembly.GetType("ValteTia.ProcHypertext").GetMethod("ProcessHypertext")
+                .Invoke(null, new object[] { new StringBuilder("see MapAtlas 1000002"), Ui.Main }));
+            Assert.True(ImageShown);
+            CloseForms();
+        }
+
+        [Fact]
         public void TheBookIndexOffersTheAtlasMaps()
         {
             OpenBookIndex("Book");

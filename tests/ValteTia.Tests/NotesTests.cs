@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -147,6 +148,38 @@ namespace ValteTia.Tests
             string Shown = Ui.ShownText(WindowId.HypertextXrefs);
             Assert.StartsWith("\uff57Gen 1:1\uff57 In the beginning", Shown);
             Assert.Contains("\uff57Gen 1:3\uff57", Shown);
+        }
+
+        [Fact]
+        public void AReferenceInAUsersNoteEndsAtItsLineAndMayListManyVerses()
+        {
+            // The reference stops at its line, not at the link below; Joh 3, Joh 4 and Joh 13
+            // have 36 + 54 + 38 = 128 verses.
+            string Note = System.IO.Path.Combine(Ui.Run(() => DBConfiguration.UDPath), "Notes24", "N26138.Txt");
+            System.IO.File.WriteAllLines(Note, new[] { "Read #Joh 3; Joh 4; Joh 13", "", "Then \uff51see Gen 1:1\uff51." });
+            try
+            {
+                ShowCommentary("Notes", "Joh 3:17");
+                Tap(WindowId.Commentaries, Ui.ShownText(WindowId.Commentaries).IndexOf("#Joh") + 3);
+                Assert.Equal(WindowId.HypertextXrefs, Ui.Run(() => Ui.Main.FindCurrentWindow()));
+                Assert.StartsWith("\uff57Joh 3:1\uff57", Ui.ShownText(WindowId.HypertextXrefs));
+                Assert.Contains("\uff57Joh 13:1\uff57", Ui.ShownText(WindowId.HypertextXrefs));
+            }
+            finally
+            {
+                System.IO.File.Delete(Note);
+            }
+        }
+
+        [Fact]
+        public void ForwardToAReferencesLastVerseShowsItsLine()
+        {
+            // Joh 13:1 has no text here, so its line is the last one.
+            Ui.Run(() => Call(typeof(FormMain).Assembly.GetType("ValteTia.ProcHypertext"), "ProcessHypertext", new StringBuilder("#Joh 1:1; Joh 13:1"), Ui.Main));
+            Step(ButtonId.ForwardArrow);
+            Assert.StartsWith("2/2", Ui.Run(() => Ui.Main.Text));
+            Paint Links = Ui.Run(() => Ui.Main.FindPaintClass(WindowId.HypertextXrefs));
+            Assert.Equal(Ui.Run(() => Field<int>(Field<object>(Links, "TextBox"), "LineCtlEnd")), Ui.Run(() => Links.LineCtlIndex));
         }
 
         [Fact]

@@ -253,6 +253,13 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void AnEmptyClipboardReadsAsNoText()
+        {
+            Ui.Run(() => Clipboard.Clear());
+            Assert.Equal("", Ui.Run(() => typeof(FormMain).Assembly.GetType("ValteTia.ClipBoard").GetMethod("GetText").Invoke(null, null)));
+        }
+
+        [Fact]
         public void ShutDownAsksFirstAndCancelKeepsTheProgramOpen()
         {
             Ui.Messages.Clear();
