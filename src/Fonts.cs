@@ -37,7 +37,7 @@ namespace ValteTia {
         /// </summary>
         public static float AdjustFontSize(float FontSize) {
             Font F = new Font(User.SystemFontname, FontSize, GetFontStyle(FontStyle.Regular));
-            FontSize = F.Size; F = null;
+            FontSize = F.Size; F.Dispose(); F = null;
             return FontSize;
         }
 
@@ -122,9 +122,8 @@ namespace ValteTia {
                 LetterHeight = Math.Max(MySize.Height, LetterHeight);
                 AnsiLetterWidth[i] = MySize.Width; AverageWidth += AnsiLetterWidth[i];
             };
-            // Divides by the 224 measured codes 32-255 plus the extra characters. The divisor of
-            // 225 adds one, so the result is slightly below the true mean.
-            AverageWidth /= 225 + AnsiLetterWidth.Length;
+            // Divides by the 224 measured codes 32-255 plus the extra characters.
+            AverageWidth /= 224 + AnsiLetterWidth.Length;
             gr.Dispose();
         }
 

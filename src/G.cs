@@ -200,6 +200,8 @@ namespace ValteTia
             Font += " Hebrew";
         if ((((int)(G.FCFontStyle.Latin) & (int)Style)) == (int)G.FCFontStyle.Latin)
             Font += " Latin";
+        if ((((int)(G.FCFontStyle.Version) & (int)Style)) == (int)G.FCFontStyle.Version)
+            Font += " Version";
         if ((((int)(G.FCFontStyle.SmallFont) & (int)Style)) == (int)G.FCFontStyle.SmallFont)
             Font += " SmallFont";
         if ((((int)(G.FCFontStyle.LargeFont) & (int)Style)) == (int)G.FCFontStyle.LargeFont)
@@ -220,10 +222,8 @@ namespace ValteTia
             Font += " VerseHighlight";
         if ((((int)(G.FCFontStyle.StrongsNumbers) & (int)Style)) == (int)G.FCFontStyle.StrongsNumbers)
             Font += " StrongsNumbers";
-        // VerseHighlight is tested twice, so that name appears twice in the output. FixedFont and
-        // Version are never listed.
-        if ((((int)(G.FCFontStyle.VerseHighlight) & (int)Style)) == (int)G.FCFontStyle.VerseHighlight)
-            Font += " VerseHighlight";
+        if ((((int)(G.FCFontStyle.FixedFont) & (int)Style)) == (int)G.FCFontStyle.FixedFont)
+            Font += " FixedFont";
         if (!IsStringAssigned(Font))
             return "Default";
         return Font.Trim();

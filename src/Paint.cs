@@ -175,10 +175,10 @@ namespace ValteTia
 					// verses of the following chapters are added.
 					if ((BkNum > BkNmbr) || (ChNum > ChNmbr))
 					{
-						// This sets overViewHigh only when the chapter's verse 1 equals the
-						// version's total verse count. In every other case overViewHigh stays at
-						// the last verse of the version.
-						if (VsNum == 1 && VsNum == DB.DBVersionClass.TotalVerses)
+						// The first verse of the following chapter sets overViewHigh to the last
+						// verse of the current chapter; it stays at the last verse of the version
+						// when no chapter follows.
+						if (VsNum == 1 && overViewHigh == DB.DBVersionClass.TotalVerses)
 						{
 							overViewHigh = c - 1;
 						}
@@ -931,9 +931,9 @@ namespace ValteTia
 				}
 				Word.Remove(Word.Length - 1, 1);
 			}
-			// Drops a two-letter prefix before an apostrophe and a two-letter ending after one.
-			// For example, "l'eau" becomes "eau".
-			if (Word.Length > 2 && Word[2] == '\'')
+			// Drops a one-letter prefix and its apostrophe, and an apostrophe and the one letter
+			// after it at the end. For example, "l'eau" becomes "eau".
+			if (Word.Length > 2 && Word[1] == '\'')
 			{
 				Word.Remove(0, 2);
 			}
