@@ -186,11 +186,12 @@ namespace ValteTia
 
         /// <summary>
         /// Builds a text listing of the modules, then one line per pointer in the form
-        /// module+chapter &lt;caption&gt;. The shared _SB is never cleared here, so repeated calls
-        /// append to earlier output.
+        /// module+chapter &lt;caption&gt;. The shared _SB is cleared first, so each call
+        /// returns this form's listing alone.
         /// </summary>
         public override string ToString()
         {
+            _SB.Length = 0;
             for (int i = 0; i < Modules.Count; i++)
             {
                 _SB.Append(Modules[i]);

@@ -263,6 +263,16 @@ namespace ValteTia
             // restored when the input panel closes.
             PanelNormalHeight = Panel.Height;
             FormInitializeText();
+            // A form that was closed released the static list, so a new form reads the bookmark
+            // folder again.
+            if (Bookmarks == null)
+            {
+                Bookmarks = new List<string>();
+                foreach (string FileName in IO.DirectoryFilenames(DBConfiguration.BookmarkPath, "*" + FormBookmark.BookmarkExtension))
+                {
+                    Bookmarks.Add(Path.GetFileNameWithoutExtension(FileName));
+                }
+            }
             // Fills all three lists and selects the current bookmark. The handler stays inert
             // because the selection list is disabled while it is filled.
             LoadBookmarks(FormBookmark.CurrentBookmark);
@@ -543,6 +553,7 @@ namespace ValteTia
             // reloaded needlessly.
             if (CurrentBookmark != (string)SelectBookmark.SelectedItem)
             {
+                string Bookmark = CurrentBookmark;
                 CurrentBookmark = (string)SelectBookmark.SelectedItem;
                 // A failed load has already deleted the bookmark's file inside LoadUserSettings.
                 if (LoadUserSettings(CurrentBookmark))
@@ -561,7 +572,11 @@ namespace ValteTia
                 }
                 else
                 {
-                    ExecDeleteBookmark();
+                    // The failed bookmark leaves the list, and the bookmark in use is read again,
+                    // so it stays current and the settings are not saved under the failed name.
+                    Bookmarks.Remove(CurrentBookmark);
+                    CurrentBookmark = Bookmark;
+                    LoadUserSettings(CurrentBookmark);
                 }
             }
         }
@@ -605,8 +620,9 @@ namespace ValteTia
         /// </summary>
         private void LoadBookmarks(string CurrentBookmark)
         {
-            SelectBookmark.Items.Clear();
+            // Disabled before the clear, which can raise the selection handler.
             SelectBookmark.Enabled = false;
+            SelectBookmark.Items.Clear();
             DeleteBookmark.Items.Clear();
             CreateBookmark.Items.Clear();
             CreateBookmark.Text = G.EmptyString; 

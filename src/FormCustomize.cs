@@ -486,7 +486,6 @@ namespace ValteTia
             Graph.DrawString(SampleText, F, Brush, Offset, 0);
             F.Dispose();
             F = null;
-            Graph.Dispose();
             Graph = null;
         }
         private void CmdBackground_Click(System.Object sender, System.EventArgs e)
@@ -670,7 +669,6 @@ namespace ValteTia
                     y += SquareSize;
                 }
             }
-            Graph.Dispose();
             Graph = null;
         }
         private void Fonts_SelectedIndexChanged(object sender, System.EventArgs e)

@@ -27,6 +27,7 @@ namespace ValteTia
         private static int MouseY;
         private static int OriginX;
         private static int OriginY;
+        private static bool Reposition;
         private static Bitmap ImageFile = null;
         private static readonly string OlbImage = "Image";
         private static readonly string ControlDirectory = "00";
@@ -107,21 +108,25 @@ namespace ValteTia
 
         private void Canvas_MouseUp(object sender, MouseEventArgs e)
         {
-            // Only records the tap point; the following Click invalidates, and the Paint handler
-            // pans using this point.
+            // Only records the tap point for the next paint; the following Click invalidates, and
+            // the Paint handler pans using this point.
             MouseX = e.X;
             MouseY = e.Y;
+            Reposition = true;
         }
 
         private void Canvas_Paint(object sender, PaintEventArgs e)
         {
-            // Each repaint moves the origin, so any repaint, not only a tap, pans again from the
-            // last tap point.
-            OriginX = PositionImage(MouseX, OriginX, ImageFile.Width, Canvas.Width);
-            OriginY = PositionImage(MouseY, OriginY, ImageFile.Height, Canvas.Height);
+            // Only the first repaint after a tap or a load moves the origin; any other repaint
+            // draws the image where it is.
+            if (Reposition)
+            {
+                OriginX = PositionImage(MouseX, OriginX, ImageFile.Width, Canvas.Width);
+                OriginY = PositionImage(MouseY, OriginY, ImageFile.Height, Canvas.Height);
+                Reposition = false;
+            }
             Graphics Graphics = e.Graphics;
             Graphics.DrawImage(ImageFile, -OriginX, -OriginY);
-            Graphics.Dispose();
             Graphics = null;
         }
 
@@ -227,15 +232,22 @@ namespace ValteTia
                     {
                         SysMessages.ShowErrorMessage(TMessageId.ErrorOutOfMemory, File, Text);
                     }
+                    catch (ArgumentException)
+                    {
+                        // A file that is not a readable image.
+                        SysMessages.ShowErrorMessage(TMessageId.ErrorLegacyImageFormat, File, Text);
+                    }
                 }
                 File = null;
                 if (Result)
                 {
-                    // Each new image starts at the top-left corner with no pending tap.
+                    // Each new image starts at the top-left corner with no pending tap; the first
+                    // paint places it.
                     OriginX = 0;
                     OriginY = 0;
                     MouseX = 0;
                     MouseY = 0;
+                    Reposition = true;
                     Text = Caption;
                     PictureBox.Image = ImageFile;
                     // A large image starts with a corner thumbnail; one that fits starts with the

@@ -435,15 +435,15 @@ namespace ValteTia
 
 		/// <summary>
 		/// The major tab's Tag holds its minor TabControl, as set in InitialWindows. The returned
-		/// abbreviation is that TabControl's Text.
+		/// abbreviation is the Text of that TabControl's selected page.
 		/// </summary>
 		public void GetTabs(out int MajorTab, out int MinorTab, out string ModuleAbr)
 		{
-			MajorTab = WndBaseTabSheet.TabIndex;
+			MajorTab = WndBaseTabSheet.SelectedIndex;
 			TabPage MajorTabPage          = WndBaseTabSheet.TabPages[WndBaseTabSheet.SelectedIndex];
 			TabControl MinorTabControl    = (TabControl)MajorTabPage.Tag;
-			MinorTab                      = MinorTabControl.TabIndex;
-			ModuleAbr                     = MinorTabControl.Text;
+			MinorTab                      = MinorTabControl.SelectedIndex;
+			ModuleAbr                     = FindCurrentModuleAbr();
 		}
 
 		/// <summary>
@@ -474,7 +474,7 @@ namespace ValteTia
 
 		private void InitializeGlobalVariables()
 		{
-			this.CreateGraphics();
+			this.CreateGraphics().Dispose();
 		}
 
 		/// <summary>
@@ -591,6 +591,7 @@ namespace ValteTia
 				{
 					Debug.SignalErrorContinue("Obsolete Modules. Download Starter Pak to update");
 					ModuleCode                = TModuleCode.mcDictionary;
+					NoteType                  = Database.ModuleCodeToNoteType(ModuleCode);
 				}
 				switch (NoteType)
 				{
@@ -1199,7 +1200,6 @@ namespace ValteTia
 			{
 				Graphics GraphicsObj = e.Graphics;
 				PaintCls.Canvas_Paint(sender, GraphicsObj);
-				GraphicsObj.Dispose();
 				GraphicsObj    = null;
 				PaintCls       = null;
 				Common.GarbageCollect();

@@ -781,7 +781,7 @@ namespace ValteTia
 						ColumnNumber	= 0;
 						// A page that begins exactly at the first New Testament book has no Old
 						// Testament rows above it, so no gap rows are added.
-						if (LocalRowNumber > 0)
+						if (Index > StartingBook)
 						{
 							LocalRowNumber	= LocalRowNumber + 2;
 						}
@@ -856,7 +856,7 @@ namespace ValteTia
 					}
 				}
 			}
-			g.Dispose();
+			g = null;
 			MyFonts				= null;
 		}
 		//
@@ -1038,11 +1038,13 @@ namespace ValteTia
 					{	// Special case of adjusting cursor to a begginning of a new line for the nt
 						LocalColumnNumber	= 0;
 						// Jumps two rows: one to finish the current row and one blank row that
-						// separates the testaments. SelectBookId only adds the two rows when
-						// LocalRowNumber > 0, so a page that starts exactly at the New Testament
-						// draws from row 0 there too only if the rows line up. Keep the two walks
+						// separates the testaments. A page that starts exactly at the New
+						// Testament draws from row 0, as SelectBookId counts. Keep the two walks
 						// in step.
-						LocalRowNumber	= LocalRowNumber + 2;
+						if (Index > StartingBook)
+						{
+							LocalRowNumber	= LocalRowNumber + 2;
+						}
 					}
 					int BookColorIndex = BookColourIndices[Index];
 					g.DrawString(BookNames[Index], MyFonts.Font, Brushes[BookColorIndex], LocalColumnNumber * BookWidth, LocalRowNumber * FontHeight);
@@ -1075,7 +1077,7 @@ namespace ValteTia
 					}
 				}
 			}
-			g.Dispose();
+			g = null;
 			MyFonts				= null;
 		}
 

@@ -504,12 +504,12 @@ namespace ValteTia
 
         private void FormatSearchRange()
         {
-            // The order matters: the upper bound is first capped at the module's verse count, then
-            // raised to at least the lower bound, then the lower bound is cut to the upper. For
-            // example, lower 500 and upper 40000 with 31102 verses gives 500..31102, and lower 900
-            // with upper 100 gives 900..900.
-            UpperVerseRange = Math.Min(UpperVerseRange, SearchDatabase.DBVersionClass.TotalVerses);
+            // The order matters: the upper bound is first raised to at least the lower bound, then
+            // capped at the module's verse count, then the lower bound is cut to the upper. For
+            // example, lower 500 and upper 40000 with 31102 verses gives 500..31102, lower 900
+            // with upper 100 gives 900..900, and lower 40000 gives 31102..31102.
             UpperVerseRange = Math.Max(LowerVerseRange, UpperVerseRange);
+            UpperVerseRange = Math.Min(UpperVerseRange, SearchDatabase.DBVersionClass.TotalVerses);
             LowerVerseRange = Math.Min(LowerVerseRange, UpperVerseRange);
             SearchRange.Text = SearchDatabase.VerseNumberRangeToPassage(LowerVerseRange, UpperVerseRange, TPassageFormat.pfVersionAbbreviation);
             SearchRangeCopy.Text = SearchRange.Text;

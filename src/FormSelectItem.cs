@@ -7,6 +7,7 @@ namespace ValteTia
     public class FormSelectItem : Form
     {
         private int FirstEntry;
+        private bool Moving;
 
         DctCtl DctCtl;
 
@@ -92,6 +93,10 @@ namespace ValteTia
 
         private void SelectItem_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // The selection moved below raises this handler again, which leaves it to the call
+            // that moved it.
+            if (Moving)
+                return;
             // Search forward from the selection for the first entry whose BookChapterIndex is not
             // 0, then backward; if none is found the selection stays as it is and the dialog stays
             // open.
@@ -102,7 +107,11 @@ namespace ValteTia
                 if (FormBook.BookChapterIndex(n) != 0) //Skip bad references
                 {
                     if (SelectItem.SelectedIndex != i)
+                    {
+                        Moving = true;
                         SelectItem.SelectedIndex = i;
+                        Moving = false;
+                    }
                     // A null sender only moves the selection without closing the dialog.
                     if (sender != null)
                         CmdOK_Click(null, e);
@@ -117,7 +126,11 @@ namespace ValteTia
                 if (FormBook.BookChapterIndex(n) != 0) //Skip bad references
                 {
                     if (SelectItem.SelectedIndex != i)
+                    {
+                        Moving = true;
                         SelectItem.SelectedIndex = i;
+                        Moving = false;
+                    }
                     if (sender != null)
                         CmdOK_Click(null, e);
                     return;

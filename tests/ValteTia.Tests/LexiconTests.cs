@@ -79,6 +79,23 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void ARowWithNoEntryInThePickerShowsTheNextEntryAndEndsThePickerOnce()
+        {
+            // Key 100000 points at note 0 of the Dictionary, which is no entry.
+            DctCtl Keys = new DctCtl { Modules = new[] { "PPCDct", "Dictionary" }, _BinaryKeys = new[] { 100000, 100001 }, _TextKeys = new[] { "deep", "deep (adjective)" } };
+            Ui.Run(() =>
+            {
+                FormMain.Form_SelectItem.FormInitialSelectItem(Keys, 0, 1);
+                Common.ModalFormShow(FormMain.Form_SelectItem, FormMain.Form_Main);
+                SelectItemList.SelectedIndex = 0;
+            });
+            Ui.Pump();
+            Assert.False(Ui.Run(() => FormMain.Form_SelectItem.Visible));
+            Assert.Equal(0, Common.ModalFormCount);
+            Assert.Equal(WindowId.Dictionaries, Ui.Run(() => Ui.Main.FindCurrentWindow()));
+        }
+
+        [Fact]
         public void StrongsNumberRulesTellGreekFromHebrew()
         {
             Func<string, int> Number = Text => Paint.ProcessStrongNumber(new StringBuilder(Text));

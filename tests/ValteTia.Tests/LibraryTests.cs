@@ -196,6 +196,33 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void AMapRepaintWithNoTapLeavesItWhereItIsAndTheGraphicsToTheFramework()
+        {
+            OpenBookIndex("MapAtlas");
+            ChooseInBookIndex("MapAtlas", "The Journey of Abram");
+            Ui.Run(() =>
+            {
+                FormImage Image = FormMain.Form_Image;
+                Panel Canvas = (Panel)Ui.Get(Image, "Canvas");
+                using (System.Drawing.Bitmap Shot = new System.Drawing.Bitmap(Canvas.Width, Canvas.Height))
+                using (System.Drawing.Graphics G = System.Drawing.Graphics.FromImage(Shot))
+                {
+                    PaintEventArgs E = new PaintEventArgs(G, Canvas.ClientRectangle);
+                    Ui.Call(Image, "Canvas_MouseUp", Canvas, new MouseEventArgs(MouseButtons.Left, 1, Canvas.Width - 5, 5, 0));
+                    Ui.Call(Image, "Canvas_Paint", Canvas, E);
+                    // The framework still draws with its graphics after the handler.
+                    G.Clear(System.Drawing.Color.White);
+                    int X = (int)Ui.Get(Image, "OriginX");
+                    // A tap on the thumbnail repaints the canvas with no tap on it.
+                    Ui.Call(Image, "PictureBox_Click", null, EventArgs.Empty);
+                    Ui.Call(Image, "Canvas_Paint", Canvas, E);
+                    Assert.Equal(X, (int)Ui.Get(Image, "OriginX"));
+                }
+            });
+            CloseForms();
+        }
+
+        [Fact]
         public void ASeeMapLinkInTheAtlasShowsThePicture()
         {
             CloseForms();

@@ -99,6 +99,21 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void GetTabsGivesTheSelectedTabsAndModule()
+        {
+            Ui.Run(() =>
+            {
+                Ui.Main.SelectWindowsTabForModule(WindowId.Commentaries, "Notes");
+                int Major, Minor;
+                string ModuleAbr;
+                Ui.Main.GetTabs(out Major, out Minor, out ModuleAbr);
+                Assert.Equal((int)WindowId.Commentaries, Major);
+                Assert.Equal(1, Minor);
+                Assert.Equal("Notes", ModuleAbr);
+            });
+        }
+
+        [Fact]
         public void PassageDialogShowsItsTabsBelowTheInputRowAndAPageOfRowsInTheBookPage()
         {
             Key(Keys.D1);

@@ -127,6 +127,48 @@ namespace ValteTia.Tests
         }
 
         [Fact]
+        public void ABookmarkThatFailsToLoadIsDroppedAndTheOneInUseStays()
+        {
+            CreateBookmark("Load Fails");
+            CreateBookmark("Load Other");
+            CreateBookmark("Load Current");
+            string Failing = FormBookmark.GetBookmarkPath("Load Fails");
+            // A module's note number that is not a number: the load fails.
+            File.WriteAllText(Failing, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(Failing), @"(46ModuleStatusInfo=\S+) \S+", "$1 x"));
+            OpenBookmarks(2);
+            Ui.Run(() =>
+            {
+                Field<ListBox>(Bookmarks, "DeleteBookmark").SelectedItem = "Load Other";
+                Field<TabControl>(Bookmarks, "BookmarkTabs").SelectedIndex = 0;
+                Field<ListBox>(Bookmarks, "SelectBookmark").SelectedItem = "Load Fails";
+            });
+            Ui.Pump();
+            Ui.Messages.Clear();
+            Assert.True(File.Exists(FormBookmark.GetBookmarkPath("Load Other")));
+            Assert.Equal("Load Current", FormBookmark.CurrentBookmark);
+            Assert.False(Ui.Run(() => Field<ListBox>(Bookmarks, "SelectBookmark").Items.Contains("Load Fails")));
+            Ui.Run(() => User.GetMethod("SaveUserSettings", Type.EmptyTypes).Invoke(null, null));
+            Assert.False(File.Exists(Failing));
+        }
+
+        [Fact]
+        public void ANewBookmarkFormAfterTheOldOneIsFreedListsTheBookmarks()
+        {
+            CreateBookmark("Freed Form");
+            Ui.Run(() =>
+            {
+                // As Shut Down frees the form; the Bookmark button then makes a new one.
+                FieldInfo Form = typeof(FormMain).GetField("Form_Bookmark", Any);
+                FormBookmark Old = (FormBookmark)Form.GetValue(null);
+                FormBookmark.FreeAndNull(ref Old);
+                Form.SetValue(null, Old);
+            });
+            OpenBookmarks(0);
+            Assert.True(Ui.Run(() => Field<ListBox>(Bookmarks, "SelectBookmark").Items.Contains("Freed Form")));
+            Click(Bookmarks, "CmdExit");
+        }
+
+        [Fact]
         public void TheBookmarkWrittenLastIsTheOneLoadedAtStart()
         {
             string Current = FormBookmark.CurrentBookmark;
