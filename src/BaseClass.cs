@@ -6,7 +6,7 @@ namespace ValteTia
     {
         protected bool Disposed;
 
-        protected abstract void Dispose(bool Displosing);
+        protected abstract void Dispose(bool Disposing);
 
         /// <summary>
         /// The finalizer calls Dispose(false), so subclasses must not touch managed objects on that

@@ -130,7 +130,7 @@ namespace ValteTia
             return Names;
         }
 
-        protected override void Dispose(bool Displosing)     //appears to be all things to dispose
+        protected override void Dispose(bool Disposing)     //appears to be all things to dispose
         {
             if (!Disposed)
             {
