@@ -12,7 +12,7 @@ namespace ValteTia
     {
         private const char EqualSign = '=';
         private const char CR = '\r';			// Carriage Return
-        private const char LF = '\f';			// Form feed
+        private const char FF = '\f';			// Form feed
         private const char DoubleQuote = '"';
         private const char Blank = ' ';
         private const char Comma = ',';
@@ -1567,7 +1567,7 @@ namespace ValteTia
                 {
                     case Blank:
                     case Comma:
-                    case LF:
+                    case FF:
                     case CR:
                     case EndLine:
                         if (TokenStart >= 0)
@@ -1650,7 +1650,7 @@ namespace ValteTia
                 {
                     case Blank:
                     case Comma:
-                    case LF:
+                    case FF:
                     case CR:
                     case EndLine:
                         if (TokenStart >= 0)
