@@ -848,7 +848,7 @@ namespace ValteTia
             // whatever handles the posted message.
             if (MsgId == -1)
             {
-                if ((object)FormMain.Form_Main == (object)Form.Owner)
+                if (FormMain.Form_Main == Form.Owner)
                 {
                     FormMain.Form_Main.CanvasDoRefresh = true;
                 }
@@ -1361,7 +1361,7 @@ namespace ValteTia
                 char C = S[J];
                 if (Char.IsDigit(C))
                 {
-                    I = I * 10 + (int)(C - '0');
+                    I = I * 10 + (C - '0');
                 }
                 else
                 {
@@ -1424,7 +1424,7 @@ namespace ValteTia
                 char C = SB[J];
                 if (Char.IsDigit(C))
                 {
-                    I = I * 10 + (int)(C - '0');
+                    I = I * 10 + (C - '0');
                 }
                 else if (J == Start && C == '-')
                 {

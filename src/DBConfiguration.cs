@@ -522,7 +522,7 @@ namespace ValteTia
         {
             if (Databases != null)
                 for (int i = Databases.GetLowerBound(0); i <= Databases.GetUpperBound(0); i++)
-                    if ((object)Databases[i] == (object)X)
+                    if (Databases[i] == X)
                         return true;
             X = null;
             return false;
