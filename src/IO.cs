@@ -361,7 +361,7 @@ namespace ValteTia
                         Line = Line.TrimEnd(null);
                         Data.Append(Line);
                         Data.Append(' ');
-                        Data.Append('\xff47');
+                        Data.Append(G.FCNewLine);
                     }
 
                     Result = true;
@@ -664,7 +664,7 @@ namespace ValteTia
 
                     // Characters from \xff40 to the last format code carry a code in their high
                     // byte. Only the low byte is written, after a backslash.
-                    if (Ch >= '\xff40' && Ch <= G.FCStrongsNumbers)   //if it's a coded char
+                    if (Ch >= G.FCFormatBase && Ch <= G.FCStrongsNumbers)   //if it's a coded char
                     {
                         StrBld.Append('\\');
                         Ch = (char)(Ch & '\x00ff'); //mask off coding
@@ -675,7 +675,7 @@ namespace ValteTia
                     StrBld.Append(Ch);  //include the restoration code
                     // The end of line marker is still written as "\G" and is then followed by a
                     // real line break.
-                    if (oCh == '\xff47') StrBld.Append("\r\n");  //[EOL] signal
+                    if (oCh == G.FCNewLine) StrBld.Append("\r\n");  //[EOL] signal
                 }
 
                 // All the text goes out in one write, followed by the line break added by
