@@ -115,7 +115,7 @@ public static int Add(WindowId WindowId, int NoteNmbr, string ModuleAbr, int Val
 			break;
 		case WindowId.Lexicons:
          StrongsNmbrOffset = 0;
-         if (User.CurrentStrongsNumber >= 10000) StrongsNmbrOffset = MaxStrongsNumber;
+         if (User.CurrentStrongsNumber >= MaxStrongsNumber) StrongsNmbrOffset = MaxStrongsNumber;
          Status = User.CurrentStrongsNumber + Value;
          // For example, a current number of 10005 with Value -20 gives 9985, which is clamped up
          // to 10000.
@@ -299,8 +299,7 @@ private static Tabs InitialTab()
 
 private static bool IsValidEntry(WindowId WindowId, int NoteNmbr, int LineCtlIndex, string ModuleAbr)
 {
-   // The WindowId upper bound of 8 is hard-coded and has to match the WindowId enum.
-   return ((int)WindowId >= 0) && ((int)WindowId <= 8) && (NoteNmbr >= 0) && (LineCtlIndex >= 0) && DBConfiguration.FindModuleAbr(ModuleAbr);
+   return ((int)WindowId >= 0) && ((int)WindowId <= (int)WindowId.LastWindowId) && (NoteNmbr >= 0) && (LineCtlIndex >= 0) && DBConfiguration.FindModuleAbr(ModuleAbr);
 }
 
 /// <summary>This routine returns the previous entry in the history event.</summary>
