@@ -447,16 +447,16 @@ public static bool PushState(WindowId WindowId, Paint Paint, Trace Id)
    if (Paint != null)
    {
       int CurrentNoteNmbr;
-      int XrefCurrentNoteNmnbr;
+      int XrefCurrentNoteNmbr;
       string ModuleAbr;
       int LineCtlIndex;
 
       TraceLog(Id);
       CurrentNoteNmbr = Paint.CurrentNoteNmbr;
-      XrefCurrentNoteNmnbr = Paint.CurrentXrefNoteNmbr;
+      XrefCurrentNoteNmbr = Paint.CurrentXrefNoteNmbr;
       ModuleAbr = FormMain.Form_Main.FindModuleAbr(WindowId);
       LineCtlIndex = Paint.LineCtlIndex;
-      return Push(WindowId, ModuleAbr, CurrentNoteNmbr, XrefCurrentNoteNmnbr, LineCtlIndex);
+      return Push(WindowId, ModuleAbr, CurrentNoteNmbr, XrefCurrentNoteNmbr, LineCtlIndex);
    }
    return false;
 }
