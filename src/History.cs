@@ -130,8 +130,8 @@ public static int Add(WindowId WindowId, int NoteNmbr, string ModuleAbr, int Val
 /// <summary>The bookmark window is opened, position to highlight in the bookmark window.</summary>
 private static bool DoHistoryBookIndex(Tabs Tab)
 {
-   FormBook FormBookMark = FormBook.FormBookInitialize(Tab.ModuleAbr, Tab.NoteNmbr);    // NoteNmbr is the bookmark chapter
-   Common.ModalFormShow(FormBookMark, FormMain.Form_Main);
+   FormBook FormBook = FormBook.FormBookInitialize(Tab.ModuleAbr, Tab.NoteNmbr);    // NoteNmbr is the bookmark chapter
+   Common.ModalFormShow(FormBook, FormMain.Form_Main);
    return true;
 }
 
