@@ -1588,20 +1588,20 @@ namespace ValteTia
                     case DoubleQuote:					// Handle double quoted strings.
                         if (TokenStart == -1)
                         {	// Discount outside the quotes for length.
-                            int SamplingLength = 0;
+                            int QuotedLength = 0;
                             // Measures up to the closing quote. If no closing quote exists, the
                             // token runs to the end of the text.
                             for (int J = I + 1; J < Length; J++)
                             {
                                 if (S[J] == DoubleQuote) break;
-                                SamplingLength++;
+                                QuotedLength++;
                             }
                             if (--TokenId < 0)
                             {
                                 TokenStart = I + 1;
-                                return SamplingLength;
+                                return QuotedLength;
                             }
-                            I += SamplingLength + 2;
+                            I += QuotedLength + 2;
                         }
                         else
                             I++;
@@ -1671,18 +1671,18 @@ namespace ValteTia
                     case DoubleQuote:					// Handle double quoted strings.
                         if (TokenStart == -1)
                         {	// Discount outside the quotes for length.
-                            int SamplingLength = 0;
+                            int QuotedLength = 0;
                             for (int J = I + 1; J < Length; J++)
                             {
                                 if (SB[J] == DoubleQuote) break;
-                                SamplingLength++;
+                                QuotedLength++;
                             }
                             if (--TokenId < 0)
                             {
                                 TokenStart = I + 1;
-                                return SamplingLength;
+                                return QuotedLength;
                             }
-                            I += SamplingLength + 2;
+                            I += QuotedLength + 2;
                         }
                         else
                             I++;
