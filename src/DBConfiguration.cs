@@ -402,7 +402,7 @@ namespace ValteTia
             //			one database open		clear menu history
             //			no database open		abort, can't open a single database
             //			more databases open		close least used database first, clear menu history afterwards
-            bool PriorVirtualBookInvoke = false;
+            bool PriorPass = false;
             // Retries the open until it succeeds. With one database open, the menu history is
             // cleared. With none open, an error is signalled. With two or more, the first failure
             // closes the least used database and later failures clear the history instead. Each
@@ -426,7 +426,7 @@ namespace ValteTia
                             break;
 
                         default:							// at least 2 databases open
-                            if (PriorVirtualBookInvoke)							// if this is a the second time we are going through this loop, clear the history
+                            if (PriorPass)							// if this is a the second time we are going through this loop, clear the history
                                 FormMain.Form_Main.MenuHistory_Click(null, null);
                             else
                                 Database.Close(ref DBConfiguration.Databases[DBConfiguration.FindLeastUsedDatabaseIndex()]);	//  Close Least Used Database
@@ -434,7 +434,7 @@ namespace ValteTia
                             Common.GarbageCollect();
                             FormCustomize.DatabaseGarbageCollects++;
                             SysMessages.ShowMessage("Memory Critical. Freeing memory to open database: " + ModuleAbr, "Memory");			// show what we are doing otherwise
-                            PriorVirtualBookInvoke = true;
+                            PriorPass = true;
                             break;
                     }
                 }
