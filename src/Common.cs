@@ -484,8 +484,7 @@ namespace ValteTia
             GC.Collect();
             // Passing true lets finalizers run before measuring. The long byte count is cast to
             // int.
-            int Memory = (int)GC.GetTotalMemory(true);
-            return Memory;
+            return (int)GC.GetTotalMemory(true);
         }
 
         /// <summary>
@@ -896,10 +895,9 @@ namespace ValteTia
         /// </summary>
         public unsafe static string PascalUnicodeStringToString(byte* p)
         {
-            StringBuilder SB = SBU;
             byte* q = p; p++;
             // Setting Length both sizes the buffer and sets the loop bound used below.
-            SB.Length = *q / 2;
+            SBU.Length = *q / 2;
             for (int I = 0; I < SBU.Length; I++)
             {
                 SBU[I] = Common.ToChar(p);

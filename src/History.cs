@@ -602,8 +602,7 @@ public new static string ToString()
 	}
 	// Removes the trailing space left by the last ToStringItem.
 	Common.TrimEnd(SB);
-   string Result = SB.ToString();
-   return Result;
+   return SB.ToString();
 }
 
 /// <summary>Append the passed keyword and value to the input string.</summary>
