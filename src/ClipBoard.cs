@@ -20,7 +20,7 @@ namespace ValteTia
         {
         }
 
-        protected override void Dispose(bool Displosing)
+        protected override void Dispose(bool Disposing)
         {
             if (!Disposed)
             {

@@ -55,7 +55,7 @@ namespace ValteTia {
             }
         }
 
-        protected override void Dispose(bool Displosing) {
+        protected override void Dispose(bool Disposing) {
             if (!Disposed) {
                 LetterWidth = null;
                 FontData.Dispose(); FontData = null;

@@ -1322,7 +1322,7 @@ namespace ValteTia
 		{
 			TextBoxEx = new TextBoxEx(this);
 		}
-		protected override void Dispose(bool Displosing)
+		protected override void Dispose(bool Disposing)
 		{
 			if (!Disposed)
 			{

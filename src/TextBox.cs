@@ -389,7 +389,7 @@ namespace ValteTia
             return Paint.Canvas.ClientSize.Width;
         }   // CanvasWidth
 
-        protected override void Dispose(Boolean Displosing)
+        protected override void Dispose(Boolean Disposing)
         {
             if (!Disposed)
             {
