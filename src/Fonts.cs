@@ -153,58 +153,58 @@ namespace ValteTia {
             string FontName = Font.Name; FontStyle UserStyle = Font.Style;
             float FontSize = Font.Size;
             switch (Code) {
-                case (char)65354: // Fixed Size Font
+                case G.FCFixedFormat: // Fixed Size Font
                     FontName = SetFontName(User.FixedFontname, ref Style, FCFontStyle.FixedFont);
                     break;
-                case (char)65355: // Greek
+                case G.FCGreek: // Greek
                     FontName = SetFontName(GreekFontName, ref Style, FCFontStyle.Greek);
                     break;
                 // Hebrew also switches to the large size, so the same code switches both name and
                 // size back off.
-                case (char)65356: // Hebrew
+                case G.FCHebrew: // Hebrew
                     FontName = SetFontName(HebrewFontName, ref Style, FCFontStyle.Hebrew);
                     FontSize = SetFontSize(User.LargeFontSize, User.NormalFontSize, ref Style, FCFontStyle.LargeFont);
                     break;
-                case (char)65357: // Italic Toggle
+                case G.FCLatin: // Italic Toggle
                     SetFontStyle(ref UserStyle, FontStyle.Italic, ref Style, FCFontStyle.Latin);
                     break;
-                case (char)65358: // Version
+                case G.FCVersion: // Version
                     FontName = SetFontName(DB.FontName, ref Style, FCFontStyle.Version);
                     break;
-                case (char)65359: // Small Toggle
+                case G.FCSmallFont: // Small Toggle
                     FontSize = SetFontSize(User.SmallFontSize, User.NormalFontSize, ref Style, FCFontStyle.SmallFont);
                     break;
-                case (char)65360: // Large Toggle
+                case G.FCLargeFont: // Large Toggle
                     FontSize = SetFontSize(User.LargeFontSize, User.NormalFontSize, ref Style, FCFontStyle.LargeFont);
                     break;
                 // When leaving this style the size goes back to large, small or normal by the
                 // remaining flags. Footnote counts as small, so nesting inside a footnote keeps
                 // the small size.
-                case (char)65368: //  Small Strongs Number Toggle:
+                case G.FCStrongsNumbers: //  Small Strongs Number Toggle:
                     FontSize = SetFontSize(User.SmallFontSize, GetPreviousFontSize(Style, FCFontStyle.Footnote), ref Style, FCFontStyle.StrongsNumbers);
                     break;
-                case (char)65366:  // Footnote Style
+                case G.FCFootnote:  // Footnote Style
                     FontSize = SetFontSize(User.SmallFontSize, GetPreviousFontSize(Style, FCFontStyle.StrongsNumbers), ref Style, FCFontStyle.Footnote);
                     break;
-                case (char)65367:  // Small Verse Highlight
+                case G.FCVerseHighlight:  // Small Verse Highlight
                     SetFontStyle(ref UserStyle, FontStyle.Bold, ref Style, FCFontStyle.Bold);
                     FontSize = SetFontSize(User.SmallFontSize, User.NormalFontSize, ref Style, FCFontStyle.VerseHighlight);
                     break;
                 // Bold here is shown only as a change of brush colour, not as a bold font.
-                case (char)65361: // Old Testament Bold Style
+                case G.FCOlbBold: // Old Testament Bold Style
                     Style = SetFontStyleBold(Style);
                     break;
-                case (char)65362: // New Testament Bold Style
+                case G.FCOlbBoldUnderline: // New Testament Bold Style
                     SetFontStyle(ref UserStyle, FontStyle.Underline, ref Style, FCFontStyle.Underline);
                     Style = SetFontStyleBold(Style);
                     break;
-                case (char)65363:  // Underline Toggle
+                case G.FCUnderline:  // Underline Toggle
                     SetFontStyle(ref UserStyle, FontStyle.Underline, ref Style, FCFontStyle.Underline);
                     break;
-                case (char)65364:  // Italic Start  from Latin font
+                case G.FCItalic:  // Italic Start  from Latin font
                     SetFontStyle(ref UserStyle, FontStyle.Italic, ref Style, FCFontStyle.Italic);
                     break;
-                case (char)65365:  // Bold Start 
+                case G.FCBold:  // Bold Start 
                     SetFontStyle(ref UserStyle, FontStyle.Bold, ref Style, FCFontStyle.Bold);
                     break;
             }
@@ -243,15 +243,15 @@ namespace ValteTia {
         /// Style codes are the private-use range 65354-65368; all codes from 65344 up are
         /// formatting, and 65345-65350 are paragraph styles.
         /// </summary>
-        public static bool IsFontStyleCode(char Code) { return (Code >= 65354) && (Code <= 65368); }
-        public static bool IsFormatCode(char Code) { return (Code >= 65344); }
+        public static bool IsFontStyleCode(char Code) { return (Code >= G.LowestFontStyleCode) && (Code <= G.HighestFontStyleCode); }
+        public static bool IsFormatCode(char Code) { return (Code >= G.FCFormatBase); }
 
         /// <summary>
         /// The new-verse marker is the same code as the small verse highlight style.
         /// </summary>
-        public static bool IsNewVerseCode(char Code) { return (Code == 65367); }
+        public static bool IsNewVerseCode(char Code) { return (Code == G.FCVerseHighlight); }
 
-        public static bool IsParagraphStyleCode(char Code) { return ((Code >= 65345) && (Code <= 65350)); }
+        public static bool IsParagraphStyleCode(char Code) { return ((Code >= G.LowestParagraphStyleCode) && (Code <= G.HighestParagraphStyleCode)); }
 
         public static bool IsValidFont(Fonts Font) {
             foreach (Fonts F in ActiveFonts) if (F == Font) return true;
@@ -334,7 +334,7 @@ namespace ValteTia {
         /// </summary>
         public int TextWidth(char c) {
             if (c <= LetterWidth.GetUpperBound(0)) return LetterWidth[c];
-            if (c >= 65344) return 0;
+            if (c >= G.FCFormatBase) return 0;
             for (int i = AnsiLetterWidth.GetLowerBound(0); i <= AnsiLetterWidth.GetUpperBound(0); i++) {
                 if (c == DBTextOpt.AnsiChars[i]) return AnsiLetterWidth[i];
             }
