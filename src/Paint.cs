@@ -73,10 +73,10 @@ namespace ValteTia
 			{
 				// Only these four codes in the 0xff47..0xff4a range are blanked. All other codes
 				// at or above 0xff40 are left in place for the text box.
-				if (((int)(SB[c]) == 0xff47) ||
-					((int)(SB[c]) == 0xff48) ||
-                    ((int)(SB[c]) == 0xff49) ||
-					((int)(SB[c]) == 0xff4a))
+				if ((SB[c] == G.FCNewLine) ||
+					(SB[c] == G.FCVariableFormat) ||
+                    (SB[c] == G.FCPoetryFormat) ||
+					(SB[c] == G.FCFixedFormat))
 				{
 					SB[c] = G.Blank[0];
 				}
@@ -90,7 +90,7 @@ namespace ValteTia
 			{
 				// Every character from 0xff40 upward counts as a formatting code here, unlike
 				// DeleteFormattingCodes, which removes only four of them.
-				if (((int)(SB[c]) >= 0xff40))
+				if (SB[c] >= G.FCFormatBase)
 				{
 					SB[c] = G.Blank[0];
 				}
@@ -1059,7 +1059,7 @@ namespace ValteTia
 			for (int c = 1; c <= VerseList[0]; c++)
 			{
 				// At most 256 hits are formatted.
-				if (c > 256)
+				if (c > G.MaximumSearchVerses)
 				{
 					break;
 				}
