@@ -1256,7 +1256,7 @@ namespace ValteTia
 				// window stays as it was.
 				if (FormMain.Form_Search == null)
 				{
-					Common.PostUserMessage(1038);
+					Common.PostUserMessage(G.WM_FormSearchShow);
 					return Return;
 				}
 				else

@@ -150,7 +150,7 @@ namespace ValteTia
                 }
                 else FormMain.Form_Main.ToolBar_ButtonClick(ButtonId.Search);
             }
-            else if (e.Button == MouseButtons.Left) Common.PostUserMessage(1034);   // Allow LButtonUp logic to work
+            else if (e.Button == MouseButtons.Left) Common.PostUserMessage(G.WM_Hypertext);   // Allow LButtonUp logic to work
         }   // Canvas_MouseUp
 
         private List<TTextControl> TextControl = new List<TTextControl>(256);
