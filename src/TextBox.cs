@@ -285,7 +285,7 @@ namespace ValteTia
                 else
                 {
                     // Any character less than these are thought to be embedded in a word
-                    if (C < 65344)
+                    if (C < G.FCFormatBase)
                     {
                         ImpliedSpace = true;
                         CurrentX += LineCtl.CurrentFont.TextWidth(C);
