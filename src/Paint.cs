@@ -1328,9 +1328,9 @@ namespace ValteTia
 			{
 				// Hands the tab back to the window this one replaced, but only if this window
 				// still owns the tab.
-				if (TabPage.Tag == (object)this)
+				if (TabPage.Tag == this)
 				{
-					TabPage.Tag = (object)Previous;
+					TabPage.Tag = Previous;
 				}
 
 				TextBox.FreeAndNull(ref TextBox);
@@ -1455,7 +1455,7 @@ namespace ValteTia
 			SyncFlg = false;
 			ActivePaint.Add(this);
 			// The new window takes over the tab. The previous owner is restored on Dispose.
-			TabPage.Tag = (object)this;
+			TabPage.Tag = this;
 			NoteNmbr.Clear();
 			this.TabPage = TabPage;
 			this.NoteType = NoteType;

@@ -872,8 +872,8 @@ namespace ValteTia
             LineCtlEnd = -1;
 
             InitialFont = Fonts.GetInitialFont(NoteType, out InitialStyle);
-            TextHeight = (int)InitialFont.TextHeight;
-            SpaceWidth = (int)InitialFont.TextWidth(' ');
+            TextHeight = InitialFont.TextHeight;
+            SpaceWidth = InitialFont.TextWidth(' ');
             InitialTextHeight = TextHeight;
 
             CanvasHeight = Paint.Canvas.ClientSize.Height;
