@@ -86,11 +86,11 @@ namespace ValteTia {
                 // Removes a surrounding brace pair; a single "{" or "{}" is left as is.
                 HyperLink.Remove(0, 1); HyperLink.Remove(HyperLink.Length - 1, 1);
             }
-            while ((HyperLink.Length > 0) && (HyperLink[0] >= (char)65351)) HyperLink.Remove(0, 1);
+            while ((HyperLink.Length > 0) && (HyperLink[0] >= G.FCBase)) HyperLink.Remove(0, 1);
             switch (Code) {
-                case (char)65361: case (char)65362: case (char)65366: case (char)65367:
+                case G.FCOlbBold: case G.FCOlbBoldUnderline: case G.FCFootnote: case G.FCVerseHighlight:
                     Result = ProcessLink(HyperLink, Owner); break;
-                case (char)65368:
+                case G.FCStrongsNumbers:
                     // Lexicon links always count as handled, whatever the lookup returns.
                     Result = Paint.ProcessLexicon(HyperLink); Result = true;
                     break;
