@@ -44,15 +44,15 @@ namespace ValteTia {
                                 InitPaint.ProcessCommentary(LinkDB, LinkIndex);
                                 break;
                             case TNoteType.Tpc:
-                                WindowId BoooksId = WindowId.Books; bool NoAction = false;
+                                WindowId BooksId = WindowId.Books; bool NoAction = false;
                                 switch (LinkDB.DBVersionClass.ModuleCode) {
-                                    case TModuleCode.mcDictionary: BoooksId = WindowId.Dictionaries; break;
+                                    case TModuleCode.mcDictionary: BooksId = WindowId.Dictionaries; break;
                                     // Library index modules open nothing here; they are handled by
                                     // ProcessIndices.
                                     case TModuleCode.mcLibraryIndex: NoAction = true; break;
                                 }
                                 if (NoAction) break;
-                                InitPaint = FormMain.Form_Main.SelectWindowsTabForModule(BoooksId, LinkDB.ModuleAbr);
+                                InitPaint = FormMain.Form_Main.SelectWindowsTabForModule(BooksId, LinkDB.ModuleAbr);
                                 InitPaint = new Paint(InitPaint, false);
                                 InitPaint.ProcessBook(LinkDB, LinkIndex);
                                 break;
