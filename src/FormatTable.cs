@@ -146,7 +146,7 @@ namespace ValteTia
                         break;
                 }
                 // Characters from U+FF40 up do not count toward the width.
-                if (NewChar < 0xFF40)
+                if (NewChar < G.FCFormatBase)
                 {
                     Width--;
                 }
