@@ -11,7 +11,7 @@ internal static class Format
 /// </summary>
 private const char CRFormat = 'ｇ';
 private const char FormatCodeVariable = 'ｇ';
-private const char BreakFormat = 'ｑ';
+private const char BoldFormat = 'ｑ';
 private const char FormatCodeOutlineIndent = 'ａ';
 private const char FormatCodeStartSingleQuote = 'ｂ';
 private const char FormatCodeStartDoubleQuote = 'ｃ';
@@ -44,14 +44,14 @@ private static List<LineControl> _LC = new List<LineControl>(256);
 /// codes start appearing in the text.</summary>
 private static void CopyAreaDroppingRedundantBoldCodes(StringBuilder SB, StringBuilder WorkArea)
 {
-   // A run of BreakFormat, space, BreakFormat, '#' is collapsed. The earlier BreakFormat and the
+   // A run of BoldFormat, space, BoldFormat, '#' is collapsed. The earlier BoldFormat and the
    // space already appended are removed by shrinking SB by 2.
    SB.Length = 0;
    SB.Capacity = WorkArea.Length;
    for (int Index = 0; Index < WorkArea.Length; Index++)
    {
       char Ch = WorkArea[Index];
-      if (Ch == BreakFormat)
+      if (Ch == BoldFormat)
       {
          // Index > 2 makes sure both looked-back characters exist. A match at Index 2 is not
          // checked.
