@@ -1206,12 +1206,12 @@ namespace ValteTia
 		private bool Canvas_PaintLexicon()
 		{
 			bool Return = false;
-			Int32 MinLexiconInt = User.CurrentStrongsNumber;
+			Int32 StrongsNumber = User.CurrentStrongsNumber;
 
-			if (SyncFlg && (MinLexiconInt != CurrentNoteNmbr))
+			if (SyncFlg && (StrongsNumber != CurrentNoteNmbr))
 			{
 				DBConfiguration.GetDatabaseForModule(ModuleAbr);
-				CurrentNoteNmbr = MinLexiconInt;
+				CurrentNoteNmbr = StrongsNumber;
 				ProcessLexicon(CurrentNoteNmbr, User.CurrentPassage);
 				Return = true;
 			}
