@@ -166,8 +166,7 @@ public static string FormatCaption(int VerseNumber)
    Database Database = DBConfiguration.GetDatabaseForModule(User.DefaultVersion);  // Default version must be there!
    StringBuilder SB = Database.VerseNumberToPassage(VerseNumber, TPassageFormat.pfVersionAbbreviation, false);   // Does not modify the SB object
    Database = null;
-   string Result = SB.ToString();
-   return Result;
+   return SB.ToString();
 }
 
 /// <summary>Replace the break codes with 0 length code, indents greater than zero, convert to logical indents.</summary>

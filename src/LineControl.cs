@@ -27,13 +27,12 @@ public struct LineControl
    /// </summary>
    public override string ToString()
    {
-      string Result =
+      return
          "Start=" + Start.ToString() +
          " Length=" + Length.ToString() +
          " Indent=" + Indent.ToString() +
          " IndentType=" + IndentType.ToString() +
          " FormatState=" + State.ToString() + "\r\n";
-      return Result;
    }
 }
 }

@@ -58,8 +58,7 @@ namespace ValteTia
 
         public int FindVerseNumberForLineCtlIndex(int LineCtlIndex)
         {
-            int VI = FindVerseNumberIndexForLineCtlIndex(LineCtlIndex);
-            return VI + StartingVerseNumber;
+            return FindVerseNumberIndexForLineCtlIndex(LineCtlIndex) + StartingVerseNumber;
         } // FindVerseNumberForLineCtlIndex
 
         /// <summary>
