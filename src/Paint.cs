@@ -73,10 +73,10 @@ namespace ValteTia
 			{
 				// Only these four codes in the 0xff47..0xff4a range are blanked. All other codes
 				// at or above 0xff40 are left in place for the text box.
-				if (((int)(SB[c]) == 0xff47) ||
-					((int)(SB[c]) == 0xff48) ||
-                    ((int)(SB[c]) == 0xff49) ||
-					((int)(SB[c]) == 0xff4a))
+				if ((SB[c] == G.FCNewLine) ||
+					(SB[c] == G.FCVariableFormat) ||
+                    (SB[c] == G.FCPoetryFormat) ||
+					(SB[c] == G.FCFixedFormat))
 				{
 					SB[c] = G.Blank[0];
 				}
@@ -90,7 +90,7 @@ namespace ValteTia
 			{
 				// Every character from 0xff40 upward counts as a formatting code here, unlike
 				// DeleteFormattingCodes, which removes only four of them.
-				if (((int)(SB[c]) >= 0xff40))
+				if (SB[c] >= G.FCFormatBase)
 				{
 					SB[c] = G.Blank[0];
 				}
@@ -1059,7 +1059,7 @@ namespace ValteTia
 			for (int c = 1; c <= VerseList[0]; c++)
 			{
 				// At most 256 hits are formatted.
-				if (c > 256)
+				if (c > G.MaximumSearchVerses)
 				{
 					break;
 				}
@@ -1206,12 +1206,12 @@ namespace ValteTia
 		private bool Canvas_PaintLexicon()
 		{
 			bool Return = false;
-			Int32 MinLexiconInt = User.CurrentStrongsNumber;
+			Int32 StrongsNumber = User.CurrentStrongsNumber;
 
-			if (SyncFlg && (MinLexiconInt != CurrentNoteNmbr))
+			if (SyncFlg && (StrongsNumber != CurrentNoteNmbr))
 			{
 				DBConfiguration.GetDatabaseForModule(ModuleAbr);
-				CurrentNoteNmbr = MinLexiconInt;
+				CurrentNoteNmbr = StrongsNumber;
 				ProcessLexicon(CurrentNoteNmbr, User.CurrentPassage);
 				Return = true;
 			}
@@ -1256,7 +1256,7 @@ namespace ValteTia
 				// window stays as it was.
 				if (FormMain.Form_Search == null)
 				{
-					Common.PostUserMessage(1038);
+					Common.PostUserMessage(G.WM_FormSearchShow);
 					return Return;
 				}
 				else
@@ -1328,9 +1328,9 @@ namespace ValteTia
 			{
 				// Hands the tab back to the window this one replaced, but only if this window
 				// still owns the tab.
-				if (TabPage.Tag == (object)this)
+				if (TabPage.Tag == this)
 				{
-					TabPage.Tag = (object)Previous;
+					TabPage.Tag = Previous;
 				}
 
 				TextBox.FreeAndNull(ref TextBox);
@@ -1455,7 +1455,7 @@ namespace ValteTia
 			SyncFlg = false;
 			ActivePaint.Add(this);
 			// The new window takes over the tab. The previous owner is restored on Dispose.
-			TabPage.Tag = (object)this;
+			TabPage.Tag = this;
 			NoteNmbr.Clear();
 			this.TabPage = TabPage;
 			this.NoteType = NoteType;

@@ -44,15 +44,15 @@ namespace ValteTia {
                                 InitPaint.ProcessCommentary(LinkDB, LinkIndex);
                                 break;
                             case TNoteType.Tpc:
-                                WindowId BoooksId = WindowId.Books; bool NoAction = false;
+                                WindowId BooksId = WindowId.Books; bool NoAction = false;
                                 switch (LinkDB.DBVersionClass.ModuleCode) {
-                                    case TModuleCode.mcDictionary: BoooksId = WindowId.Dictionaries; break;
+                                    case TModuleCode.mcDictionary: BooksId = WindowId.Dictionaries; break;
                                     // Library index modules open nothing here; they are handled by
                                     // ProcessIndices.
                                     case TModuleCode.mcLibraryIndex: NoAction = true; break;
                                 }
                                 if (NoAction) break;
-                                InitPaint = FormMain.Form_Main.SelectWindowsTabForModule(BoooksId, LinkDB.ModuleAbr);
+                                InitPaint = FormMain.Form_Main.SelectWindowsTabForModule(BooksId, LinkDB.ModuleAbr);
                                 InitPaint = new Paint(InitPaint, false);
                                 InitPaint.ProcessBook(LinkDB, LinkIndex);
                                 break;
@@ -86,11 +86,11 @@ namespace ValteTia {
                 // Removes a surrounding brace pair; a single "{" or "{}" is left as is.
                 HyperLink.Remove(0, 1); HyperLink.Remove(HyperLink.Length - 1, 1);
             }
-            while ((HyperLink.Length > 0) && (HyperLink[0] >= (char)65351)) HyperLink.Remove(0, 1);
+            while ((HyperLink.Length > 0) && (HyperLink[0] >= G.FCBase)) HyperLink.Remove(0, 1);
             switch (Code) {
-                case (char)65361: case (char)65362: case (char)65366: case (char)65367:
+                case G.FCOlbBold: case G.FCOlbBoldUnderline: case G.FCFootnote: case G.FCVerseHighlight:
                     Result = ProcessLink(HyperLink, Owner); break;
-                case (char)65368:
+                case G.FCStrongsNumbers:
                     // Lexicon links always count as handled, whatever the lookup returns.
                     Result = Paint.ProcessLexicon(HyperLink); Result = true;
                     break;

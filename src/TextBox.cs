@@ -150,7 +150,7 @@ namespace ValteTia
                 }
                 else FormMain.Form_Main.ToolBar_ButtonClick(ButtonId.Search);
             }
-            else if (e.Button == MouseButtons.Left) Common.PostUserMessage(1034);   // Allow LButtonUp logic to work
+            else if (e.Button == MouseButtons.Left) Common.PostUserMessage(G.WM_Hypertext);   // Allow LButtonUp logic to work
         }   // Canvas_MouseUp
 
         private List<TTextControl> TextControl = new List<TTextControl>(256);
@@ -285,7 +285,7 @@ namespace ValteTia
                 else
                 {
                     // Any character less than these are thought to be embedded in a word
-                    if (C < 65344)
+                    if (C < G.FCFormatBase)
                     {
                         ImpliedSpace = true;
                         CurrentX += LineCtl.CurrentFont.TextWidth(C);
@@ -872,8 +872,8 @@ namespace ValteTia
             LineCtlEnd = -1;
 
             InitialFont = Fonts.GetInitialFont(NoteType, out InitialStyle);
-            TextHeight = (int)InitialFont.TextHeight;
-            SpaceWidth = (int)InitialFont.TextWidth(' ');
+            TextHeight = InitialFont.TextHeight;
+            SpaceWidth = InitialFont.TextWidth(' ');
             InitialTextHeight = TextHeight;
 
             CanvasHeight = Paint.Canvas.ClientSize.Height;
