@@ -34,7 +34,7 @@ public int Count()
    else return _BinaryKeys.Length;
 }
 
-protected override void Dispose(bool Displosing)
+protected override void Dispose(bool Disposing)
 {
    if (!Disposed)
    {
