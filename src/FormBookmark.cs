@@ -425,7 +425,7 @@ namespace ValteTia
                     {
                         this.ExecLoadSelectedBookmark();
                         // A message id is passed on only for a load. The other tabs end with -1.
-                        MsgId = 1030;
+                        MsgId = G.WM_FormBookmark;
                         break;
                     }
                 case (WindowId.BookmarkCreate):

@@ -131,7 +131,7 @@ namespace ValteTia {
       // text; otherwise it returns null.
       Common.Assign(_Hypertext, (string)Node.Tag);
       Form = this;
-      CmdTerminate(DialogResult.OK, 1031);
+      CmdTerminate(DialogResult.OK, G.WM_FormLibrary);
     }
     private void CmdTerminate(DialogResult Result, int MsgId) {
       Common.ModalFormEnd(this, MsgId, Result);
@@ -350,7 +350,7 @@ namespace ValteTia {
       if (LibraryTree.Nodes.Count > 0) {
         LibraryTree.Nodes[0].Expand();
       }  
-      Common.PostUserMessage(1036);
+      Common.PostUserMessage(G.WM_FormLibraryOpen);
     }
   }
 }

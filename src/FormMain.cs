@@ -1221,7 +1221,7 @@ namespace ValteTia
 					if (!PaintTextBoxMsgOutstanding)
 					{
 						PaintTextBoxMsgOutstanding = true;
-						Common.PostUserMessage(1032);
+						Common.PostUserMessage(G.WM_PaintTextBox);
 					}
 				}
 				else

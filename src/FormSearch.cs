@@ -451,13 +451,13 @@ namespace ValteTia
             User.FormSearchSave(CmdSearchWordPhrase.Text == SearchPhraseButtonText,
 											LowerVerseRange, UpperVerseRange,
 											SearchRange.Text, SearchText.Text, SearchDatabase.ModuleAbr);
-            CmdTerminate(DialogResult.OK, 1024);
+            CmdTerminate(DialogResult.OK, G.WM_FormSearch);
         }
 
         private void CmdSetLowerSearch()
         {
             string ModuleAbr = SearchDatabase.ModuleAbr;
-            FormMain.Form_Passage.FormPassageExecute(1025,
+            FormMain.Form_Passage.FormPassageExecute(G.WM_FormSearchSetLowerRange,
                 LowerRangeCaption, true, ModuleAbr, LowerVerseRange);
             ModuleAbr = null;
             Common.ModalFormShow(FormMain.Form_Passage, this);
@@ -465,7 +465,7 @@ namespace ValteTia
         private void CmdSetUpperSearch()
         {
             string ModuleAbr = SearchDatabase.ModuleAbr;
-            FormMain.Form_Passage.FormPassageExecute(1026,
+            FormMain.Form_Passage.FormPassageExecute(G.WM_FormSearchSetUpperRange,
                 UpperRangeCaption, false, ModuleAbr, UpperVerseRange);
             ModuleAbr = null;
             Common.ModalFormShow(FormMain.Form_Passage, this);
@@ -671,7 +671,7 @@ namespace ValteTia
 		}
 		private void InputPanel_EnabledChanged(object sender, EventArgs e)
 		{
-			Common.PostUserMessage(1027);
+			Common.PostUserMessage(G.WM_FormSearchSetInputFocus);
 		}
 		public void ProcessSetInputFocus()
 		{

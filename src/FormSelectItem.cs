@@ -47,7 +47,7 @@ namespace ValteTia
         private void CmdOK_Click(Object sender, EventArgs e)
         {
             int i = SelectItem.SelectedIndex;
-            CmdTerminate(DialogResult.OK, 1035);
+            CmdTerminate(DialogResult.OK, G.WM_FormSelectItem);
         }
 
         private void CmdTerminate(DialogResult Result, int MsgId)
