@@ -45,7 +45,7 @@ namespace ValteTia
 		private static bool              FormOpen = false;
 		private        bool              _DoRefresh;
 		public static  MsgWindow         MsgWin;
-		private int[]  					 PreviousSelectedTabIndex = new int[9];
+		private int[]  					 PreviousSelectedTabIndex = new int[MaximumWindowId];
 
 		private static int               CanvasHeight;
 		private static int               PanelHeight;
@@ -621,7 +621,7 @@ namespace ValteTia
 						CreateSubTab(TabVersions, ModuleAbr, NoteType, WindowId.FirstWindowId);
 						CreateSubTab(TabSearch, ModuleAbr, NoteType, WindowId.Search);
 						CreateSubTab(TabHypertextXrefs, ModuleAbr, NoteType, WindowId.HypertextXrefs);
-						if ((byte)ModuleCode == 0)
+						if (ModuleCode == TModuleCode.mcBible)
 							CreateSubTab(TabXrefs, ModuleAbr, NoteType, WindowId.Xrefs);
 						break;
 				}
@@ -1057,7 +1057,7 @@ namespace ValteTia
 				                                    if (Form_Commentary.FormPassageExecute((int)TSHelpContext.heAppCommentaries, G.EmptyString, true, GetCommentaryModuleAbr(), -1))
 				                                          Common.ModalFormShow(Form_Commentary, this);
 				break;
-				case ButtonId.ViewLibrary         : FormLibrary FormLibrary  = FormLibrary.FormLibraryInitialize(FormLibrary.SystemLibrary, 0); 
+				case ButtonId.ViewLibrary         : FormLibrary FormLibrary  = FormLibrary.FormLibraryInitialize(FormLibrary.SystemLibrary, FormLibrary.SystemLibraryIndex); 
 													if (FormLibrary != null)
 													{
 														History.PushCurrentState(History.Trace.PushCurrentState_FormMainButtonLibrary);
