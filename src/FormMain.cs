@@ -1250,17 +1250,17 @@ namespace ValteTia
 		//******************************************************************
 		public string FindCurrentModuleAbr()
 		{
-			TabPage MajorTab            = FindCurrentTabPage();
-			if (MajorTab != null)
-				return MajorTab.Text;
+			TabPage MinorTab            = FindCurrentTabPage();
+			if (MinorTab != null)
+				return MinorTab.Text;
 			return G.EmptyString;
 		}
 
 		public string FindModuleAbr(WindowId Window)
 		{
-			TabPage MajorTab            = FindTabPage(Window);
-			if (MajorTab != null)
-				return MajorTab.Text;
+			TabPage MinorTab            = FindTabPage(Window);
+			if (MinorTab != null)
+				return MinorTab.Text;
 			return G.EmptyString;
 		}
 
@@ -1272,9 +1272,9 @@ namespace ValteTia
 
 		public Paint FindPaintClass(WindowId Window)
 		{
-			TabPage MajorTab            = FindTabPage(Window);
-			if (MajorTab != null)
-				return (Paint)MajorTab.Tag;
+			TabPage MinorTab            = FindTabPage(Window);
+			if (MinorTab != null)
+				return (Paint)MinorTab.Tag;
 			return null;
 		}
 
@@ -1285,8 +1285,8 @@ namespace ValteTia
 		public TabPage FindTabPage(WindowId Id)
 		{
 			int MajorTab                        = (int)Id;
-			TabPage Minor                       = WndBaseTabSheet.TabPages[MajorTab];
-			TabControl Tabs                     = (TabControl) Minor.Tag;
+			TabPage Major                       = WndBaseTabSheet.TabPages[MajorTab];
+			TabControl Tabs                     = (TabControl) Major.Tag;
 			int MinorTab                        = Tabs.SelectedIndex;					
 			if (MinorTab != -1)
 			    return Tabs.TabPages[MinorTab];
