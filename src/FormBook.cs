@@ -455,8 +455,7 @@ namespace ValteTia
         public static int ModuleIndex(int ModuleBookChapter)
         {
             // Integer division removes the chapter part: 200123 / 100000 = 2.
-            int ModuleIndex = ModuleBookChapter / G.NoteFileModulus;
-            return ModuleIndex;
+            return ModuleBookChapter / G.NoteFileModulus;
         } // ModuleIndex
 
 

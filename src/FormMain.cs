@@ -1087,11 +1087,9 @@ namespace ValteTia
 														PaintCls = null;
 													}
 				break;
-				case ButtonId.BackArrow           : int Adjustment = -1;
-				WndAdjustContents(Adjustment);
+				case ButtonId.BackArrow           : WndAdjustContents(-1);
 				break;
-				case ButtonId.ForwardArrow        : int NewVersePerspective = 1;
-				WndAdjustContents(NewVersePerspective);
+				case ButtonId.ForwardArrow        : WndAdjustContents(1);
 				break;
 			}
 			Common.ModalFormCount--;
@@ -1266,8 +1264,7 @@ namespace ValteTia
 
 		public Paint FindCurrentPaintClass()
 		{
-			Paint Result                 = FindPaintClass(FindCurrentWindow());
-			return Result;
+			return FindPaintClass(FindCurrentWindow());
 		}
 
 		public Paint FindPaintClass(WindowId Window)

@@ -46,7 +46,6 @@ namespace ValteTia
 
         private void CmdOK_Click(Object sender, EventArgs e)
         {
-            int i = SelectItem.SelectedIndex;
             CmdTerminate(DialogResult.OK, G.WM_FormSelectItem);
         }
 
