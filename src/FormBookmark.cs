@@ -250,7 +250,7 @@ namespace ValteTia
             Files = null;
             // This must run after the list is filled, because the newest bookmark is chosen by
             // scanning the list.
-            CurrentBookmark = GetCurrentBookmarkPath();
+            CurrentBookmark = GetCurrentBookmarkName();
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace ValteTia
         /// <summary>
         /// Returns the name of the most recently written bookmark.
         /// </summary>
-        private static string GetCurrentBookmarkPath()
+        private static string GetCurrentBookmarkName()
         {
             // This name is returned when there are no bookmark files.
             string Current = "CalmeVel Bookmark";
