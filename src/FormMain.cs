@@ -45,7 +45,7 @@ namespace ValteTia
 		private static bool              FormOpen = false;
 		private        bool              _DoRefresh;
 		public static  MsgWindow         MsgWin;
-		private int[]  					 PreviousSelectedTabIndex = new int[9];
+		private int[]  					 PreviousSelectedTabIndex = new int[MaximumWindowId];
 
 		private static int               CanvasHeight;
 		private static int               PanelHeight;
@@ -621,7 +621,7 @@ namespace ValteTia
 						CreateSubTab(TabVersions, ModuleAbr, NoteType, WindowId.FirstWindowId);
 						CreateSubTab(TabSearch, ModuleAbr, NoteType, WindowId.Search);
 						CreateSubTab(TabHypertextXrefs, ModuleAbr, NoteType, WindowId.HypertextXrefs);
-						if ((byte)ModuleCode == 0)
+						if (ModuleCode == TModuleCode.mcBible)
 							CreateSubTab(TabXrefs, ModuleAbr, NoteType, WindowId.Xrefs);
 						break;
 				}
@@ -1057,7 +1057,7 @@ namespace ValteTia
 				                                    if (Form_Commentary.FormPassageExecute((int)TSHelpContext.heAppCommentaries, G.EmptyString, true, GetCommentaryModuleAbr(), -1))
 				                                          Common.ModalFormShow(Form_Commentary, this);
 				break;
-				case ButtonId.ViewLibrary         : FormLibrary FormLibrary  = FormLibrary.FormLibraryInitialize(FormLibrary.SystemLibrary, 0); 
+				case ButtonId.ViewLibrary         : FormLibrary FormLibrary  = FormLibrary.FormLibraryInitialize(FormLibrary.SystemLibrary, FormLibrary.SystemLibraryIndex); 
 													if (FormLibrary != null)
 													{
 														History.PushCurrentState(History.Trace.PushCurrentState_FormMainButtonLibrary);
@@ -1087,11 +1087,9 @@ namespace ValteTia
 														PaintCls = null;
 													}
 				break;
-				case ButtonId.BackArrow           : int Adjustment = -1;
-				WndAdjustContents(Adjustment);
+				case ButtonId.BackArrow           : WndAdjustContents(-1);
 				break;
-				case ButtonId.ForwardArrow        : int NewVersePerspective = 1;
-				WndAdjustContents(NewVersePerspective);
+				case ButtonId.ForwardArrow        : WndAdjustContents(1);
 				break;
 			}
 			Common.ModalFormCount--;
@@ -1221,7 +1219,7 @@ namespace ValteTia
 					if (!PaintTextBoxMsgOutstanding)
 					{
 						PaintTextBoxMsgOutstanding = true;
-						Common.PostUserMessage(1032);
+						Common.PostUserMessage(G.WM_PaintTextBox);
 					}
 				}
 				else
@@ -1250,31 +1248,30 @@ namespace ValteTia
 		//******************************************************************
 		public string FindCurrentModuleAbr()
 		{
-			TabPage MajorTab            = FindCurrentTabPage();
-			if (MajorTab != null)
-				return MajorTab.Text;
+			TabPage MinorTab            = FindCurrentTabPage();
+			if (MinorTab != null)
+				return MinorTab.Text;
 			return G.EmptyString;
 		}
 
 		public string FindModuleAbr(WindowId Window)
 		{
-			TabPage MajorTab            = FindTabPage(Window);
-			if (MajorTab != null)
-				return MajorTab.Text;
+			TabPage MinorTab            = FindTabPage(Window);
+			if (MinorTab != null)
+				return MinorTab.Text;
 			return G.EmptyString;
 		}
 
 		public Paint FindCurrentPaintClass()
 		{
-			Paint Result                 = FindPaintClass(FindCurrentWindow());
-			return Result;
+			return FindPaintClass(FindCurrentWindow());
 		}
 
 		public Paint FindPaintClass(WindowId Window)
 		{
-			TabPage MajorTab            = FindTabPage(Window);
-			if (MajorTab != null)
-				return (Paint)MajorTab.Tag;
+			TabPage MinorTab            = FindTabPage(Window);
+			if (MinorTab != null)
+				return (Paint)MinorTab.Tag;
 			return null;
 		}
 
@@ -1285,8 +1282,8 @@ namespace ValteTia
 		public TabPage FindTabPage(WindowId Id)
 		{
 			int MajorTab                        = (int)Id;
-			TabPage Minor                       = WndBaseTabSheet.TabPages[MajorTab];
-			TabControl Tabs                     = (TabControl) Minor.Tag;
+			TabPage Major                       = WndBaseTabSheet.TabPages[MajorTab];
+			TabControl Tabs                     = (TabControl) Major.Tag;
 			int MinorTab                        = Tabs.SelectedIndex;					
 			if (MinorTab != -1)
 			    return Tabs.TabPages[MinorTab];
