@@ -17,7 +17,7 @@ namespace ValteTia
     private int IndexDataOffsetInBytes;
     private byte[] IndexData;
     #region Private routines
-    protected override void Dispose(bool Displosing)
+    protected override void Dispose(bool Disposing)
       {
       if (!Disposed)
         {

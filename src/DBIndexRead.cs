@@ -43,7 +43,7 @@ namespace ValteTia {
             ProcessIndexHeader(DBIndex);
         }
 
-        protected override void Dispose(bool Displosing) {
+        protected override void Dispose(bool Disposing) {
             if (!Disposed) {
                 DBIndex = null; DatabasePath=null;
             }

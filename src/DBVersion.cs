@@ -84,7 +84,7 @@ namespace ValteTia
             ChapterBases.Add(Bases);
         }
 
-        protected override void Dispose(bool Displosing)
+        protected override void Dispose(bool Disposing)
         {
             if (!Disposed)
             {

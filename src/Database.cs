@@ -95,7 +95,7 @@ namespace ValteTia
             DB = null;
         }
 
-        protected override void Dispose(bool Displosing)
+        protected override void Dispose(bool Disposing)
         {
             if (!Disposed)
             {
