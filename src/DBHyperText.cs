@@ -552,7 +552,7 @@ namespace ValteTia
                         Result = HyperLinkDatabase != null;
                         // Hebrew entries are numbered 10000 above their Strongs number in the
                         // lexicon, so Hebrew 430 is looked up as 10430.
-                        VerseNumber = VerseNumber + 10000;
+                        VerseNumber = VerseNumber + Paint.OTStrongsBase;
                         break;
                 }
                 // Numbers above 1000000 stand for pictures; the remainder is the picture number,
