@@ -557,9 +557,9 @@ namespace ValteTia
                 }
                 // Numbers above 1000000 stand for pictures; the remainder is the picture number,
                 // so 1000042 gives picture 42.
-                if (VerseNumber > 1000000)
+                if (VerseNumber > G.ImageModulus)
                 {
-                    VerseNumber = VerseNumber % 1000000;
+                    VerseNumber = VerseNumber % G.ImageModulus;
                     NoteType = TNoteType.Img;
                 }
                 Verses[0] = RangeOfVerses;
