@@ -123,7 +123,7 @@ namespace ValteTia
         }
       // If the module number is non-zero, append the 
       // module as a suffix.
-      int ModuleNumber = Key(Index) / 100000;
+      int ModuleNumber = Key(Index) / G.NoteFileModulus;
       if (ModuleNumber > 0)
         {
         DataLine.Append(ModulePrefix);
