@@ -117,9 +117,7 @@ namespace ValteTia
         int Low = IndexData[I];
         int High = IndexData[I + 1];
         // Each character is stored as two bytes, low byte first.
-        ushort Valeur = (ushort)(Low + (High << 8));
-        char Character = (char)Valeur;
-        DataLine.Append(Character);
+        DataLine.Append((char)(Low + (High << 8)));
         }
       // If the module number is non-zero, append the 
       // module as a suffix.
