@@ -138,7 +138,7 @@ namespace ValteTia {
         unsafe private int SumIndex16(int n, byte* p, out int Size) {
             int Result = 0; int Offset = 0;
             while (n-- >= 0) {
-                Result += Offset; Offset = (int)(*(p) + (*(p + 1) << 8));
+                Result += Offset; Offset = (*(p) + (*(p + 1) << 8));
                 p += 2;
             }
             Size = Offset; return Result;
