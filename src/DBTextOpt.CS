@@ -217,7 +217,7 @@ namespace ValteTia
                     if (n >= 0)
                     {
                         retval.Remove(i, 1);
-                        retval[i] = (char) ('\xff47' + n); // 65351
+                        retval[i] = (char) (G.FCBase + n); // 65351
                     }
                 }
             }
