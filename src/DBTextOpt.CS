@@ -213,7 +213,7 @@ namespace ValteTia
             {
                 if (retval[i] == '\\')
                 {
-                    int n = "&+=-~^;.!$\\_%@".IndexOf(retval[i + 1]);
+                    int n = G.FormatCodes.IndexOf(retval[i + 1]);
                     if (n >= 0)
                     {
                         retval.Remove(i, 1);
