@@ -122,7 +122,7 @@ namespace ValteTia
             //Replace Footnote markers
             Common.ReplaceString(token, AsciiFootnoteBeginMarker, AnsiFootnoteBeginMarker);
             Common.ReplaceString(token, AsciiFootnoteEndMarker, AnsiFootnoteEndMarker);
-            Common.ReplaceString(token, '\u001F', 'ｇ');
+            Common.ReplaceString(token, G.EndOfRecordMark, 'ｇ');
             Common.ReplaceString(token, OldFootnoteBegin, NewFootnoteBegin);
             Common.ReplaceString(token, OldFootnoteEnd, NewFootnoteEnd);
             token[1] = saved;
