@@ -99,12 +99,12 @@ namespace ValteTia
         /// number, colon, dash, end, version); a zero entry is atError and stops the parse.
         /// </summary>
         private static readonly int[,] ActionTable = {
-            {0, atBkNum, 0, atBkDsh, atBkDsh,0},
+            {atError, atBkNum, atError, atBkDsh, atBkDsh,atError},
             {atNumBk, atNumNum, atNumCol, atNumDsh, atNumNum, atNumBk},
-            {0, atColNum, 0, 0, 0, 0},
-            {atDshBk, atDshNum, 0, 0, 0, 0},
-            {atEnd, atEnd, atEnd, atEnd, atEnd, 0},
-            {atVrsn, atVrsn, 0, 0, 0, 0}
+            {atError, atColNum, atError, atError, atError, atError},
+            {atDshBk, atDshNum, atError, atError, atError, atError},
+            {atEnd, atEnd, atEnd, atEnd, atEnd, atError},
+            {atVrsn, atVrsn, atError, atError, atError, atError}
         };
 
         private static StringBuilder _PreviousItem = new StringBuilder();
