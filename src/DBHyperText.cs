@@ -183,7 +183,7 @@ namespace ValteTia
         }
 
         private static bool CaseProcessParsedItem(int Book, int Chapter, int Verse, ref int[] Verses, Database DefaultDatabase, ref bool VerseRangeFlg, 
-                                                  bool NextTypeIsBookPrecededByNumber, ref int FromVerse, ref int ToVerse)
+                                                  bool NextTypeIsDash, ref int FromVerse, ref int ToVerse)
         {
             bool Result = false;
             bool LastVerseInChap = false;
@@ -204,7 +204,7 @@ namespace ValteTia
                     ToVerse = DefaultDatabase.BookChapterVerseToVerseNumber(Book, Chapter, Verse, true);
                     VerseRangeFlg = false;
                 }
-                else if (NextTypeIsBookPrecededByNumber)
+                else if (NextTypeIsDash)
                 {
                     FromVerse = VerseNumber;
                     ToVerse = RangeOfVerses;
