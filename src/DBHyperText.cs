@@ -99,12 +99,12 @@ namespace ValteTia
         /// number, colon, dash, end, version); a zero entry is atError and stops the parse.
         /// </summary>
         private static readonly int[,] ActionTable = {
-            {0, atBkNum, 0, atBkDsh, atBkDsh,0},
+            {atError, atBkNum, atError, atBkDsh, atBkDsh,atError},
             {atNumBk, atNumNum, atNumCol, atNumDsh, atNumNum, atNumBk},
-            {0, atColNum, 0, 0, 0, 0},
-            {atDshBk, atDshNum, 0, 0, 0, 0},
-            {atEnd, atEnd, atEnd, atEnd, atEnd, 0},
-            {atVrsn, atVrsn, 0, 0, 0, 0}
+            {atError, atColNum, atError, atError, atError, atError},
+            {atDshBk, atDshNum, atError, atError, atError, atError},
+            {atEnd, atEnd, atEnd, atEnd, atEnd, atError},
+            {atVrsn, atVrsn, atError, atError, atError, atError}
         };
 
         private static StringBuilder _PreviousItem = new StringBuilder();
@@ -183,7 +183,7 @@ namespace ValteTia
         }
 
         private static bool CaseProcessParsedItem(int Book, int Chapter, int Verse, ref int[] Verses, Database DefaultDatabase, ref bool VerseRangeFlg, 
-                                                  bool NextTypeIsBookPrecededByNumber, ref int FromVerse, ref int ToVerse)
+                                                  bool NextTypeIsDash, ref int FromVerse, ref int ToVerse)
         {
             bool Result = false;
             bool LastVerseInChap = false;
@@ -204,7 +204,7 @@ namespace ValteTia
                     ToVerse = DefaultDatabase.BookChapterVerseToVerseNumber(Book, Chapter, Verse, true);
                     VerseRangeFlg = false;
                 }
-                else if (NextTypeIsBookPrecededByNumber)
+                else if (NextTypeIsDash)
                 {
                     FromVerse = VerseNumber;
                     ToVerse = RangeOfVerses;
@@ -552,14 +552,14 @@ namespace ValteTia
                         Result = HyperLinkDatabase != null;
                         // Hebrew entries are numbered 10000 above their Strongs number in the
                         // lexicon, so Hebrew 430 is looked up as 10430.
-                        VerseNumber = VerseNumber + 10000;
+                        VerseNumber = VerseNumber + Paint.OTStrongsBase;
                         break;
                 }
                 // Numbers above 1000000 stand for pictures; the remainder is the picture number,
                 // so 1000042 gives picture 42.
-                if (VerseNumber > 1000000)
+                if (VerseNumber > G.ImageModulus)
                 {
-                    VerseNumber = VerseNumber % 1000000;
+                    VerseNumber = VerseNumber % G.ImageModulus;
                     NoteType = TNoteType.Img;
                 }
                 Verses[0] = RangeOfVerses;

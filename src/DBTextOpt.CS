@@ -122,7 +122,7 @@ namespace ValteTia
             //Replace Footnote markers
             Common.ReplaceString(token, AsciiFootnoteBeginMarker, AnsiFootnoteBeginMarker);
             Common.ReplaceString(token, AsciiFootnoteEndMarker, AnsiFootnoteEndMarker);
-            Common.ReplaceString(token, '\u001F', 'ｇ');
+            Common.ReplaceString(token, G.EndOfRecordMark, 'ｇ');
             Common.ReplaceString(token, OldFootnoteBegin, NewFootnoteBegin);
             Common.ReplaceString(token, OldFootnoteEnd, NewFootnoteEnd);
             token[1] = saved;
@@ -213,11 +213,11 @@ namespace ValteTia
             {
                 if (retval[i] == '\\')
                 {
-                    int n = "&+=-~^;.!$\\_%@".IndexOf(retval[i + 1]);
+                    int n = G.FormatCodes.IndexOf(retval[i + 1]);
                     if (n >= 0)
                     {
                         retval.Remove(i, 1);
-                        retval[i] = (char) ('\xff47' + n); // 65351
+                        retval[i] = (char) (G.FCBase + n); // 65351
                     }
                 }
             }
