@@ -237,6 +237,17 @@ namespace ValteTia
         /// </summary>
         static FormBookmark()
         {
+            ReadBookmarkNames();
+            // This must run after the list is filled, because the newest bookmark is chosen by
+            // scanning the list.
+            CurrentBookmark = GetCurrentBookmarkName();
+        }
+
+        /// <summary>
+        /// Reads the bookmark names from the bookmark folder.
+        /// </summary>
+        private static void ReadBookmarkNames()
+        {
             // Collects the names of all bookmark files in the bookmark folder; each file name
             // without its extension is the bookmark name.
             string[] Files = IO.DirectoryFilenames(DBConfiguration.BookmarkPath, "*" + FormBookmark.BookmarkExtension);
@@ -248,9 +259,6 @@ namespace ValteTia
                 Bookmarks.Add(Path.GetFileNameWithoutExtension(FileName));
             }
             Files = null;
-            // This must run after the list is filled, because the newest bookmark is chosen by
-            // scanning the list.
-            CurrentBookmark = GetCurrentBookmarkName();
         }
 
         /// <summary>
@@ -267,11 +275,7 @@ namespace ValteTia
             // folder again.
             if (Bookmarks == null)
             {
-                Bookmarks = new List<string>();
-                foreach (string FileName in IO.DirectoryFilenames(DBConfiguration.BookmarkPath, "*" + FormBookmark.BookmarkExtension))
-                {
-                    Bookmarks.Add(Path.GetFileNameWithoutExtension(FileName));
-                }
+                ReadBookmarkNames();
             }
             // Fills all three lists and selects the current bookmark. The handler stays inert
             // because the selection list is disabled while it is filled.
